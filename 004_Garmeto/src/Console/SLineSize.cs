@@ -1,0 +1,17 @@
+using System;
+
+namespace Garmeto.Console {
+	/// <summary>
+	/// 行画面サイズ
+	/// </summary>
+	internal struct SLineSize {
+		/// <summary>
+		/// These are plain values, not flags; a line has exactly one size.
+		/// </summary>
+		internal const uint LSZ_NUL			= 0x00;
+		internal const uint LSZ_DECDHL_T	= 0x01;		// ダブルハイトライン (上半分)
+		internal const uint LSZ_DECDHL_B	= 0x02;		// ダブルハイトライン (下半分)
+		internal const uint LSZ_DECSWL		= 0x03;		// シングルウィドスライン
+		internal const uint LSZ_DECDWL		= 0x04;		// ダブルウィドスライン
+	}
+}

@@ -1,0 +1,31 @@
+namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Security.Cryptography
+{
+    internal class SSH2Cipher
+    {
+        public string Name = "none";
+        public int BlockSize = 8;
+        public int KeyLen = 8;
+
+        public SSH2Cipher()
+        {
+        }
+
+        public virtual void SetIV(byte[] IV)
+        {
+        }
+
+        public virtual void SetKey(byte[] key)
+        {
+        }
+
+        public virtual void Encrypt(byte[] clearText, byte[] cipherText)
+        {
+            System.Array.Copy(clearText, cipherText, clearText.Length);
+        }
+
+        public virtual void Decrypt(byte[] clearText, byte[] cipherText)
+        {
+            System.Array.Copy(cipherText, clearText, cipherText.Length);
+        }
+    }
+}
