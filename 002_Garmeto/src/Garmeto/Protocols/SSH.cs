@@ -154,6 +154,7 @@ namespace Garmeto.Protocols
 		public enum EncryptionMethods
 		{
 			Auto = 0,
+			Unknown = 0,
 			Des = 2,
 			TripleDes = 3,
 			Blowfish = 6,
@@ -969,8 +970,8 @@ namespace Garmeto.Protocols
 								o = PlainInbuf.buff[PlainInbuf.start + l] - 251;
 								TelnetProcessSpecialCode(o, ref PlainInbuf.buff, PlainInbuf.start + l, 2);
 								b = new byte[PlainInbuf.length - 3];
-								Array.Copy(PlainInbuf.buff, 0, b, 0, PlainInbuf.start);
-								Array.Copy(PlainInbuf.buff, PlainInbuf.start + l + 2, b, PlainInbuf.start,
+								Array.Copy(PlainInbuf.buff, 0, b, 0, PlainInbuf.start + l - 1);
+								Array.Copy(PlainInbuf.buff, PlainInbuf.start + l + 2, b, PlainInbuf.start + l - 1,
 								           PlainInbuf.length - (PlainInbuf.start + l + 2));
 								PlainInbuf.buff = null;
 								PlainInbuf.buff = b;
@@ -995,7 +996,7 @@ namespace Garmeto.Protocols
 									TelnetProcessSpecialCode(4, ref PlainInbuf.buff, PlainInbuf.start + l, 2);
 									b = new byte[PlainInbuf.length - (o + 1)];
 									Array.Copy(PlainInbuf.buff, 0, b, 0, PlainInbuf.start + l - 1);
-									Array.Copy(PlainInbuf.buff, PlainInbuf.start + l + o, b, PlainInbuf.start,
+									Array.Copy(PlainInbuf.buff, PlainInbuf.start + l + o, b, PlainInbuf.start + l - 1,
 									           PlainInbuf.length - (PlainInbuf.start + l + o));
 									PlainInbuf.buff = null;
 									PlainInbuf.buff = b;
@@ -1141,7 +1142,7 @@ namespace Garmeto.Protocols
 						a[0] = (byte) 255;
 						a[1] = (byte) (250);
 						a[2] = TELOPT_TERMINALSPEED;
-						Encoding.ASCII.GetBytes("38400,38400", 0, 11, a, 3);
+						Encoding.ASCII.GetBytes("38400,38400", 0, 11, a, 4);
 						a[15] = (byte) 255;
 						a[16] = (byte) 240;
 						SendPacket(ref a, 0, 17);
@@ -2252,13 +2253,12 @@ namespace Garmeto.Protocols
 			}
 		}
 
-		internal void WindowResize(int row, int col)
+		internal void SResize(int row, int col)
 		{
 			try
 			{
 				switch (m_Protocol)
 				{
-					case SupportedProtocols.Raw:
 					case SupportedProtocols.Telnet:
 						byte[] b;
 						b = new byte[9];
@@ -3530,6 +3530,16 @@ namespace Garmeto.Protocols
 					
 				case SSH2_MSG_CHANNEL_REQUEST:
 					ReceiveChannelRequest();
+					break;
+
+				case SSH2_MSG_GLOBAL_REQUEST:
+					m_SSHPacket.IncomingPacket.GetString();
+					if (m_SSHPacket.IncomingPacket.GetByte() != 0)
+					{
+						m_SSHPacket.Start(SSH2_MSG_REQUEST_FAILURE);
+						byte[] Failure = m_SSHPacket.Send();
+						SendPacket(ref Failure);
+					}
 					break;
 					
 				default:
