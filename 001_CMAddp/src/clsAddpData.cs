@@ -48,6 +48,7 @@ namespace CMAddp
 		string ADDP_WL_CUR_COUNTRY;
 		string ADDP_WL_COUNTRY_LIST;
 		string ADDP_WL_ENC_KEY_ID;
+		string ADDP_PASSWORD;
 		ADDP_CMD cmd;
 
         /// <summary>
@@ -160,6 +161,9 @@ namespace CMAddp
 					break;
 				case ADDP_CODE.ADDP_WL_ENC_KEY_ID:
 					ret = ADDP_WL_ENC_KEY_ID;
+					break;
+				case ADDP_CODE.ADDP_PASSWORD:
+					ret = ADDP_PASSWORD;
 					break;
 				default:
 					break;
@@ -280,6 +284,9 @@ namespace CMAddp
 				case ADDP_CODE.ADDP_WL_ENC_KEY_ID:
 					ADDP_WL_ENC_KEY_ID = GetString( value );
 					break;
+				case ADDP_CODE.ADDP_PASSWORD:
+					ADDP_PASSWORD = GetString( value );
+					break;
 				default:
 					break;
 			}
@@ -328,12 +335,12 @@ namespace CMAddp
         /// <returns></returns>
 		private string GetInt( byte[] data )
 		{
-			string val = "";
+			long val = 0;
 
 			for( int i = 0; i < data.Length; i++ )
-				val += ( int )data[i];
+				val = val * 256 + data[i];
 			
-			return int.Parse(val) +"";
+			return val +"";
 		}
 
         /// <summary>
@@ -402,6 +409,10 @@ namespace CMAddp
 		System.Threading.Thread GetMessage;
 		bool _receive;
 		public System.Collections.ArrayList PayloadList;
+		/// <summary>
+		/// where requests go: the ADDP multicast group, or a unicast address (no group is joined)
+		/// </summary>
+		public static IPEndPoint Destination = new IPEndPoint( IPAddress.Parse( "224.0.5.128" ), 2362 );
         PAYLOAD_FORMAT _pf;
         byte[] Message;
 
@@ -424,7 +435,7 @@ namespace CMAddp
 			}
 		}
 
-		internal PAYLOAD_FORMAT Payload
+		public PAYLOAD_FORMAT Payload
 		{
 			get
 			{
@@ -446,11 +457,27 @@ namespace CMAddp
 		{
 			switch( cmd )
 			{
-				case ADDP_CMD.ADDP_CONF_REQ:
+				case ADDP_CMD.ADDP_CONF_REQ:				// payload: MAC
+				case ADDP_CMD.ADDP_REBOOT:					// payload: MAC, password length, password
+				{
+					byte[] mac = System.Net.NetworkInformation.PhysicalAddress.Parse( pf.Get( ADDP_CODE.ADDP_MAC ) ).GetAddressBytes();
+					byte[] pw = Encoding.Default.GetBytes( pf.Get( ADDP_CODE.ADDP_PASSWORD ) );
+					int len = ( cmd == ADDP_CMD.ADDP_REBOOT ) ? mac.Length + 1 + pw.Length : mac.Length;
+					byte[] PAYLOADS = new byte[4 + len];
+					PAYLOADS[1] = ( byte )cmd;
+					PAYLOADS[2] = ( byte )( len >> 8 );
+					PAYLOADS[3] = ( byte )len;
+					mac.CopyTo( PAYLOADS, 4 );
+					if( cmd == ADDP_CMD.ADDP_REBOOT )
+					{
+						PAYLOADS[4 + mac.Length] = ( byte )pw.Length;
+						pw.CopyTo( PAYLOADS, 5 + mac.Length );
+					}
+					return AddHeader( PAYLOADS );
+				}
 				case ADDP_CMD.ADDP_CONF_REPLY:
 				case ADDP_CMD.ADDP_SET_ADDR:
 				case ADDP_CMD.ADDP_SET_ADDR_REPLY:
-				case ADDP_CMD.ADDP_REBOOT:
 				case ADDP_CMD.ADDP_REBOOT_REPLY:
 				case ADDP_CMD.ADDP_SET_DHCP:
 				case ADDP_CMD.ADDP_DHCP_REPLY:
@@ -506,14 +533,14 @@ namespace CMAddp
 		{
 			try
 			{
-				string _Addr = "224.0.5.128";
-				int _Port = 2362;
+				IPAddress _IPAddress = Destination.Address;
+				int _Port = Destination.Port;
 
-				IPAddress _IPAddress = IPAddress.Parse( _Addr );
 				UdpClient udpClient = new UdpClient( );
 				IPEndPoint point = new IPEndPoint( _IPAddress, _Port );
 				udpClient.Send( Message, Message.Length, point );			// if sending message was to long, erro would be occured.
-				udpClient.JoinMulticastGroup( _IPAddress );
+				if( ( _IPAddress.GetAddressBytes()[0] & 0xf0 ) == 0xe0 )		// 224.0.0.0/4 only
+					udpClient.JoinMulticastGroup( _IPAddress );
 
 				while( true )
 				{
@@ -1034,6 +1061,7 @@ namespace CMAddp
 		ADDP_WL_CUR_COUNTRY,
 		ADDP_WL_COUNTRY_LIST,
 		ADDP_WL_ENC_KEY_ID,
+		ADDP_PASSWORD = 0xff,		// not sent as a code: the device password MakeMessage puts into ADDP_REBOOT
 	}
 
 	/// <summary>

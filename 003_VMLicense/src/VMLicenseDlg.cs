@@ -4,7 +4,8 @@
  * It then either shows that count or marks the period expired and disables the agree button. Its
  * buttons carry the DialogResult values OK, Cancel and Ignore, so a caller using ShowDialog learns
  * which one was pressed. VMLicenseInfoDlg is a fixed information panel whose two buttons return OK
- * or Cancel.
+ * or Cancel; VMLicenseKeyDlg is the same panel under the name the main form uses. VMLicenseDlg shows
+ * the request key and takes a registration code, which it saves only when it verifies.
  */
 using System;
 using System.Drawing;
@@ -470,6 +471,227 @@ namespace VMLicense
 		/// </summary>
 		private void VMLicenseInfoDlg_Load(object sender, System.EventArgs e)
 		{
+		}
+	}
+
+	///////////////////////////////////////////////////////////////////////////
+	// VMLicenseKeyDlg Class
+	public class VMLicenseKeyDlg : VMLicenseInfoDlg
+	{
+	}
+
+	///////////////////////////////////////////////////////////////////////////
+	// VMLicenseDlg Class
+	public class VMLicenseDlg : System.Windows.Forms.Form
+	{
+		private System.ComponentModel.Container components = null;
+		private System.Windows.Forms.Label Label_01;
+		private System.Windows.Forms.Label Label_02;
+		private System.Windows.Forms.Label Label_03;
+		private System.Windows.Forms.TextBox TxtLicenseKey;
+		private System.Windows.Forms.TextBox TxtLicenseCode;
+		private System.Windows.Forms.Label LabPeriod;
+		private System.Windows.Forms.Label LabMessage;
+		private System.Windows.Forms.Button BtnLicenseOK;
+		private System.Windows.Forms.Button BtnLicenseClose;
+		///////////////////////////////////////////////////////////////////////
+		// Constructor
+		public VMLicenseDlg()
+		{
+			InitializeComponent();
+		}
+		protected override void Dispose ( bool disposing )
+		{
+			if ( disposing )
+			{
+				if (components != null)
+				{
+					components.Dispose();
+				}
+			}
+			base.Dispose(disposing);
+		}
+		#region Windows Form Designer generated code
+		private void InitializeComponent()
+		{
+			this.Label_01 = new System.Windows.Forms.Label();
+			this.Label_02 = new System.Windows.Forms.Label();
+			this.Label_03 = new System.Windows.Forms.Label();
+			this.TxtLicenseKey = new System.Windows.Forms.TextBox();
+			this.TxtLicenseCode = new System.Windows.Forms.TextBox();
+			this.LabPeriod = new System.Windows.Forms.Label();
+			this.LabMessage = new System.Windows.Forms.Label();
+			this.BtnLicenseOK = new System.Windows.Forms.Button();
+			this.BtnLicenseClose = new System.Windows.Forms.Button();
+			this.SuspendLayout();
+			// 
+			// Label_01
+			// 
+			this.Label_01.Location = new System.Drawing.Point(16, 16);
+			this.Label_01.Name = "Label_01";
+			this.Label_01.Size = new System.Drawing.Size(184, 17);
+			this.Label_01.TabIndex = 0;
+			this.Label_01.Text = "VTS Manager v2.1.0";
+			// 
+			// Label_02
+			// 
+			this.Label_02.Location = new System.Drawing.Point(16, 44);
+			this.Label_02.Name = "Label_02";
+			this.Label_02.Size = new System.Drawing.Size(336, 17);
+			this.Label_02.TabIndex = 1;
+			this.Label_02.Text = "등록코드를 받으려면 아래의 요청키를 보내 주십시오.";
+			// 
+			// TxtLicenseKey
+			// 
+			this.TxtLicenseKey.Location = new System.Drawing.Point(16, 64);
+			this.TxtLicenseKey.Name = "TxtLicenseKey";
+			this.TxtLicenseKey.ReadOnly = true;
+			this.TxtLicenseKey.Size = new System.Drawing.Size(336, 21);
+			this.TxtLicenseKey.TabIndex = 2;
+			// 
+			// Label_03
+			// 
+			this.Label_03.Location = new System.Drawing.Point(16, 96);
+			this.Label_03.Name = "Label_03";
+			this.Label_03.Size = new System.Drawing.Size(336, 17);
+			this.Label_03.TabIndex = 3;
+			this.Label_03.Text = "등록코드";
+			// 
+			// TxtLicenseCode
+			// 
+			this.TxtLicenseCode.Location = new System.Drawing.Point(16, 116);
+			this.TxtLicenseCode.Name = "TxtLicenseCode";
+			this.TxtLicenseCode.Size = new System.Drawing.Size(336, 21);
+			this.TxtLicenseCode.TabIndex = 4;
+			// 
+			// LabPeriod
+			// 
+			this.LabPeriod.Location = new System.Drawing.Point(16, 148);
+			this.LabPeriod.Name = "LabPeriod";
+			this.LabPeriod.Size = new System.Drawing.Size(336, 17);
+			this.LabPeriod.TabIndex = 5;
+			// 
+			// LabMessage
+			// 
+			this.LabMessage.ForeColor = System.Drawing.Color.Red;
+			this.LabMessage.Location = new System.Drawing.Point(16, 168);
+			this.LabMessage.Name = "LabMessage";
+			this.LabMessage.Size = new System.Drawing.Size(336, 17);
+			this.LabMessage.TabIndex = 6;
+			// 
+			// BtnLicenseOK
+			// 
+			this.BtnLicenseOK.FlatStyle = System.Windows.Forms.FlatStyle.System;
+			this.BtnLicenseOK.Location = new System.Drawing.Point(88, 196);
+			this.BtnLicenseOK.Name = "BtnLicenseOK";
+			this.BtnLicenseOK.Size = new System.Drawing.Size(88, 24);
+			this.BtnLicenseOK.TabIndex = 7;
+			this.BtnLicenseOK.Text = "등록";
+			this.BtnLicenseOK.Click += new System.EventHandler(this.BtnLicenseOK_Click);
+			// 
+			// BtnLicenseClose
+			// 
+			this.BtnLicenseClose.DialogResult = System.Windows.Forms.DialogResult.Cancel;
+			this.BtnLicenseClose.FlatStyle = System.Windows.Forms.FlatStyle.System;
+			this.BtnLicenseClose.Location = new System.Drawing.Point(192, 196);
+			this.BtnLicenseClose.Name = "BtnLicenseClose";
+			this.BtnLicenseClose.Size = new System.Drawing.Size(88, 24);
+			this.BtnLicenseClose.TabIndex = 8;
+			this.BtnLicenseClose.Text = "종료";
+			this.BtnLicenseClose.Click += new System.EventHandler(this.BtnLicenseClose_Click);
+			// 
+			// VMLicenseDlg
+			// 
+			this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
+			this.ClientSize = new System.Drawing.Size(368, 236);
+			this.ControlBox = false;
+			this.Controls.AddRange(new System.Windows.Forms.Control[] {
+																		  this.BtnLicenseClose,
+																		  this.BtnLicenseOK,
+																		  this.LabMessage,
+																		  this.LabPeriod,
+																		  this.TxtLicenseCode,
+																		  this.Label_03,
+																		  this.TxtLicenseKey,
+																		  this.Label_02,
+																		  this.Label_01});
+			this.FormBorderStyle = System.Windows.Forms.FormBorderStyle.FixedSingle;
+			this.Name = "VMLicenseDlg";
+			this.ShowInTaskbar = false;
+			this.StartPosition = System.Windows.Forms.FormStartPosition.CenterScreen;
+			this.Text = "Registration";
+			this.Load += new System.EventHandler(this.VMLicenseDlg_Load);
+			this.ResumeLayout(false);
+			this.PerformLayout();
+		}
+		#endregion
+		///////////////////////////////////////////////////////////////////////
+		private void VMLicenseDlg_Load(object sender, System.EventArgs e)
+		{
+			VMLicenseManager.GetLicensePeriod();
+			if ( VMEvaluationDlg.LicenseKey.Equals("") )
+			{
+				VMLicenseManager.GetLicenseKey();
+			}
+			LabPeriod.Text = string.Format("사용기간 : {0} ~ {1}", VMEvaluationDlg.StartDate, VMEvaluationDlg.EndDate);
+			try
+			{
+				TxtLicenseKey.Text = VMLicenseManager.BuildLicenseKey(VMEvaluationDlg.LicenseKey);
+			}
+			catch (Exception)
+			{
+				// 디스크 일련번호를 읽지 못하면 (Linux 등) 요청키를 만들 수 없다.
+				LabMessage.Text = "이 컴퓨터의 요청키를 만들 수 없습니다.";
+			}
+		}
+		private void BtnLicenseOK_Click(object sender, System.EventArgs e)
+		{
+			string	code = TxtLicenseCode.Text.Trim().ToUpper();
+			string	enddate = CheckLicenseCode(code);
+
+			if ( enddate == null )
+			{
+				LabMessage.Text = "등록코드가 올바르지 않습니다.";
+				return;
+			}
+			VMLicenseManager.SetEndDate(enddate, code);
+			this.DialogResult = DialogResult.OK;
+			Close();
+		}
+		/// <summary>
+		/// 등록코드는 HasLicense와 같은 형식 "XXXYY-XXXYY-XXXYY-XXXYY": X는 이 컴퓨터의 디스크
+		/// 일련번호(+seed) 12자리, Y는 LicenseKey로 감춘 종료일. 맞으면 종료일, 아니면 null.
+		/// </summary>
+		private string CheckLicenseCode(string code)
+		{
+			try
+			{
+				string[]	part = code.Split('-');
+				string		hdd = "";
+				for ( int i = 0; i < part.Length; i++ )
+				{
+					hdd += part[i].Substring(0, 3);
+				}
+				if ( part.Length != 4 || code.Length != 23 ||
+					!hdd.Equals(String.Format("{0:X12}", VMLicenseManager.GetHddSerial() + 0x26434A5)) )
+				{
+					return null;
+				}
+				string		enddate = VMLicenseManager.GetLicenseDecodeKey(code, VMEvaluationDlg.LicenseKey);
+				if ( DateTime.ParseExact(enddate, "yyyyMMdd", null) < DateTime.Today )
+				{
+					return null;
+				}
+				return enddate;
+			}
+			catch (Exception)
+			{
+				return null;
+			}
+		}
+		private void BtnLicenseClose_Click(object sender, System.EventArgs e)
+		{
+			Close();
 		}
 	}
 }
