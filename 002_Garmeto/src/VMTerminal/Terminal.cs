@@ -3,6 +3,8 @@ namespace VMTerminal
     /// <summary>
     /// Cursor actions, stored as bytes. Values after REGION are set explicitly, so SI is 15,
     /// INSERT_LINE is 21 and the three after it run to 24, while NONE is 100.
+    /// The names after DELETE_CHAR are the emulator's names for the same actions; EOR (end of a
+    /// received block) is NONE, so the screen ignores it. INIT (a bare ESC [ H) is HOME.
     /// </summary>
     internal enum CMoveType : byte
     { 
@@ -22,7 +24,15 @@ namespace VMTerminal
         INSERT_LINE = 21, 
         DELETE_LINE , 
         INSERT_CHAR , 
-        DELETE_CHAR 
+        DELETE_CHAR ,
+        EOR = NONE,
+        XY = POS,
+        INIT = HOME,
+        REG = REGION,
+        INS_LINE = INSERT_LINE,
+        DEL_LINE = DELETE_LINE,
+        INS_CHAR = INSERT_CHAR,
+        DEL_CHAR = DELETE_CHAR
     };
     internal enum EraseMode : byte
     {
@@ -30,6 +40,18 @@ namespace VMTerminal
         /// Erase target: end, start or all of the line, then end, start or all of the screen.
         /// </summary>
         EOL, BOL, AOL, EOS, BOS, AOS
+    };
+    /// <summary>
+    /// The screen's names for EraseMode.
+    /// </summary>
+    internal enum CEraseType : byte
+    {
+        EOL = EraseMode.EOL,
+        BOL = EraseMode.BOL,
+        ALL_LINE = EraseMode.AOL,
+        EOS = EraseMode.EOS,
+        BOS = EraseMode.BOS,
+        ALL_SCREEN = EraseMode.AOS
     };
     internal struct CURSOR_POS
     {

@@ -3,6 +3,8 @@ using System.Text;
 using Garmeto.Client;
 using System.Timers;
 
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("CMControl")]
+
 namespace VMTerminal {
 	public class VMChecker {
 		/// <summary>

@@ -33,7 +33,7 @@ namespace VMTerminal
 		internal int State;
 		internal bool IS_KEYPAD;
 		internal bool IS_APP;
-		internal bool IS_WRAP;
+		internal bool IS_WRAP = true;	// auto-wrap (DECAWM) is on until ESC [ ? 7 l
 		internal bool NEW_LINE_MODE;
 		internal bool HasArgs;
 		internal int ArgIndex;		

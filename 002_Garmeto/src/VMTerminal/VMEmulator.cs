@@ -296,27 +296,27 @@ namespace VMTerminal
 			keycode[1] = 0x5b;
 			switch(key)
 			{
-				case (int)Keys.PageUp:
+				case (int)Keys.Home:
 					keycode[2] = 0x31;
 					keycode[3] = 0x7E;
 					break;
-				case (int)Keys.PageDown:
+				case (int)Keys.Insert:
 					keycode[2] = 0x32;
 					keycode[3] = 0x7E;
 					break;
-				case (int)Keys.End:
+				case (int)Keys.Delete:
 					keycode[2] = 0x33;
 					keycode[3] = 0x7E;
 					break;
-				case (int)Keys.Home:
+				case (int)Keys.End:
 					keycode[2] = 0x34;
 					keycode[3] = 0x7E;
 					break;
-				case (int)Keys.Insert:
+				case (int)Keys.PageUp:
 					keycode[2] = 0x35;
 					keycode[3] = 0x7E;
 					break;
-				case (int)Keys.Delete:
+				case (int)Keys.PageDown:
 					keycode[2] = 0x36;
 					keycode[3] = 0x7E;
 					break;
@@ -433,27 +433,27 @@ namespace VMTerminal
 			keycode[1] = 0x5b;
 			switch(key)
 			{
-				case (int)Keys.PageUp:
+				case (int)Keys.Home:
 					keycode[2] = 0x31;
 					keycode[3] = 0x7E;
 					break;
-				case (int)Keys.PageDown:
+				case (int)Keys.Insert:
 					keycode[2] = 0x32;
 					keycode[3] = 0x7E;
 					break;
-				case (int)Keys.End:
+				case (int)Keys.Delete:
 					keycode[2] = 0x33;
 					keycode[3] = 0x7E;
 					break;
-				case (int)Keys.Home:
+				case (int)Keys.End:
 					keycode[2] = 0x34;
 					keycode[3] = 0x7E;
 					break;
-				case (int)Keys.Insert:
+				case (int)Keys.PageUp:
 					keycode[2] = 0x35;
 					keycode[3] = 0x7E;
 					break;
-				case (int)Keys.Delete:
+				case (int)Keys.PageDown:
 					keycode[2] = 0x36;
 					keycode[3] = 0x7E;
 					break;
@@ -607,10 +607,10 @@ namespace VMTerminal
 		{
 			if(Console!= null)
 			{
-				// DisconnectedEvent and StateChangedEvent stay attached after this.
+				// StateChangedEvent stays attached after this.
 				Console.ConnectedEvent -= new Garmeto.Client.SSH.ConnectedDelegate(Console_ConnectedEvent);
 				Console.DataReceivedEvent -= new Garmeto.Client.SSH.DataReceivedDelegate(Console_DataReceivedEvent);
-				Console.DataReceivedEvent -= new Garmeto.Client.SSH.DataReceivedDelegate(Console_DataReceivedEvent);
+				Console.DisconnectedEvent -= new Garmeto.Client.SSH.DisconnectedDelegate(Console_DisconnectedEvent);
 				ExecDisconnect();
 			}
 
@@ -1071,9 +1071,8 @@ namespace VMTerminal
 						ExecMoveCursor(CMoveType.REG, data[0], data[1]);
 					}
 					else {
-						// A scroll region with no arguments is sent as rows 1 to 30, not as the
-						// full screen height in Row.
-						ExecMoveCursor(CMoveType.REG, 1, 30);
+						// A scroll region with no arguments is the full screen height.
+						ExecMoveCursor(CMoveType.REG, 1, Row);
 					}
 					break;
 				case 'F':	break;
@@ -1103,9 +1102,9 @@ namespace VMTerminal
 
 		/// <summary>
 		/// Style packs attributes into three decimal digits: the hundreds digit is the attribute (1
-		/// normal, 2 bold, 4 for code 8), the tens digit is the foreground (1-8 for codes 30-37)
-		/// and the units digit is the background (1-8 for codes 40-47). For example, starting from
-		/// 100, the codes 1, 31 and 44 give 200, 220 and 225.
+		/// normal, 2 bold, 3 reverse for code 7, 4 for code 8), the tens digit is the foreground (1-8
+		/// for codes 30-37) and the units digit is the background (1-8 for codes 40-47). For example,
+		/// starting from 100, the codes 1, 31 and 44 give 200, 220 and 225.
 		/// </summary>
 		private	void SetStyleColor(int s)
 		{
@@ -1119,6 +1118,9 @@ namespace VMTerminal
 			{
 				case 1:
 					buf = "2" + buf.Substring(1,2);
+					break;
+				case 7:
+					buf = "3" + buf.Substring(1,2);
 					break;
 				case 8:
 					buf = "4" + buf.Substring(1,2);

@@ -148,8 +148,8 @@ namespace VMTerminal
 				Args.ConsoleIndex = this.ConsoleIndex;
 			
 				// The bClosed check guards against reentrancy: Close raises Closing, and
-				// VMTerminal_Closing calls this method again. The flag means that Close is called
-				// only once, but the listeners may still be told twice.
+				// VMTerminal_Closing does nothing once the flag is set. The flag means that Close is
+				// called only once.
 				if( bClosed == false )
 				{
 					bClosed = true;
@@ -485,7 +485,7 @@ namespace VMTerminal
 							// from the top of the whole page, so TOP_ROW is subtracted before
 							// comparing; the cursor cell is drawn inverted with fg as fill and bg
 							// as text.
-							if (CursorRow == (row - VMTerm.TOP_ROW) && col == CursorCol)
+							if (CursorRow == (row - TOP_ROW) && col == CursorCol)
 							{
 								mDC.FillRectangle(fg, col * VMTerm.FONT_WIDTH, row * VMTerm.LINE_HEIGHT, VMTerm.FONT_WIDTH, VMTerm.LINE_HEIGHT);
 								mDC.DrawString(ss, MainFont, bg, col * VMTerm.FONT_WIDTH, row * VMTerm.LINE_HEIGHT, System.Drawing.StringFormat.GenericTypographic);
@@ -503,7 +503,7 @@ namespace VMTerminal
 				
 							string tStr      = VMCommand.GetUniString(tChar);
 
-							if( CursorRow == (row - VMTerm.TOP_ROW) && col == CursorCol)
+							if( CursorRow == (row - TOP_ROW) && col == CursorCol)
 							{
 								// Both branches fill the same rectangle, because col * FONT_WIDTH
 								// is already zero when the cursor is in column zero.
@@ -623,12 +623,12 @@ namespace VMTerminal
 				return;
 			}
             
+			bg.Color = this.TmpBg.Color;
+			fg.Color = this.TmpFg.Color;
 			switch(tStr[0])
 			{
 				case '1':
 			    {
-                    bg.Color = this.TmpBg.Color;
-                    fg.Color = this.TmpFg.Color;					
 					// A new Font is created on every call that gets a 1 or 2 attribute, which
 					// happens for each styled cell painted.
 					this.MainFont = new Font(VMTerm.FONT_NAME, VMTerm.FONT_SIZE,FontStyle.Regular, System.Drawing.GraphicsUnit.Point);
@@ -639,9 +639,9 @@ namespace VMTerminal
 					this.MainFont = new Font(VMTerm.FONT_NAME, VMTerm.FONT_SIZE, FontStyle.Bold, System.Drawing.GraphicsUnit.Point);
 					break;
 				}
-				// The swap acts on the colours left over from the previous cell, before the colour
-				// digits below overwrite them; that means both digits replace the swapped colours
-				// whenever they are in the range 1 to 8.
+				// The swap acts on the normal colours, before the colour digits below overwrite
+				// them; that means both digits replace the swapped colours whenever they are in the
+				// range 1 to 8.
 				case '3' : 
 				{
                     Color tmp  = bg.Color;
@@ -1072,13 +1072,12 @@ namespace VMTerminal
 		#region 메인 폼에 관련된 이벤트 핸들러
 		private void VMTerminal_Closing(object sender, System.ComponentModel.CancelEventArgs e)
 		{			
-			// The flag is set before Emul is told, so the nested call to ExecConsoleCloseEx will
-			// not call Close again.
+			// The flag is set before Emul is told, so the nested call to ExecConsoleCloseEx (from
+			// Emul's Disconnect event) tells the listeners without calling Close again.
 			if(bClosed == false )
 			{			
 				bClosed = true;
 				Emul.ClosedWindow();
-				ExecConsoleCloseEx();			
 			}
 		}
 

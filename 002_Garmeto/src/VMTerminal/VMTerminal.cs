@@ -9,8 +9,8 @@ namespace VMTerminal { //Start VMTerminal class
 	public class VMTerm : System.Windows.Forms.Form { // Start VMTerm class
 		public static string FONT_NAME = "Courier New";
 		public static int FONT_SIZE = 9;
-		internal float FONT_WIDTH  = 8.0f;
-		internal float LINE_HEIGHT = 15.0f;
+		internal static float FONT_WIDTH  = 8.0f;
+		internal static float LINE_HEIGHT = 15.0f;
 		public static int MAX_ROW = 2000;
 		public static int LIMIT_ROW = 1000;
 		internal int SCREEN_COL = 256;
@@ -256,7 +256,7 @@ namespace VMTerminal { //Start VMTerminal class
 		private void Emul_ReceiveData(Object sender,ReceiveDataEventArgs e)
 		{ // Start Emul_ReceiveData()
 			IS_APP = e.IsApp;
-			IS_WARP = e.IsWrap;
+			IS_WARP = !e.IsWrap;	// true while auto-wrap is off
 			IS_KEYPAD = e.IsKeypad;
 			IS_NEWLINE = e.IsNewLine;
 			Add((char)e.Data,e.Style);		
@@ -391,7 +391,7 @@ namespace VMTerminal { //Start VMTerminal class
 					if (this.CursorCol == this.Page[this.ROW].Length-1)
 						return;
 				} else {
-					if(this.CursorCol == this.ScreenCol-1)
+					if(this.CursorCol >= this.ScreenCol)
 					{ // Start if
 						this.CursorCol = 0;
 						LineFeed();
@@ -466,7 +466,7 @@ namespace VMTerminal { //Start VMTerminal class
 
 		private void EarseBeginOfScreen() {
 			EarseBeginOfLine();
-			for(int i=TOP_ROW+1;i<ROW;i++) {
+			for(int i=TOP_ROW;i<ROW;i++) {
 				Page[i] = new char[SCREEN_COL];
 				Style[i] = new int[SCREEN_COL];
 				AddRow(i);
@@ -474,7 +474,7 @@ namespace VMTerminal { //Start VMTerminal class
 		}
 		
 		private void EarseAllOfScreen() {
-			for(int i=TOP_ROW+1;(i < TOP_ROW+ScreenRow) && (i < Page.Length);i++) {
+			for(int i=TOP_ROW;(i < TOP_ROW+ScreenRow) && (i < Page.Length);i++) {
 				Page[i] = new char[SCREEN_COL];
 				Style[i] = new int[SCREEN_COL];
 				AddRow(i);
@@ -503,8 +503,8 @@ namespace VMTerminal { //Start VMTerminal class
 					break;
 			    case CMoveType.POS:
 					AddRow(ROW);
-					this.CursorRow = e.X;
-					this.CursorCol = e.Y;
+					this.CursorRow = e.X - 1;
+					this.CursorCol = System.Math.Max(e.Y - 1, 0);
 					AddRow(ROW);
 					break;
 				case CMoveType.HOME:
@@ -519,8 +519,8 @@ namespace VMTerminal { //Start VMTerminal class
 					ScrollRegionIndex(false);
 					break;
 			    case CMoveType.REGION:
-					ScrollTop = e.X;
-					ScrollBottom   = e.Y;
+					ScrollTop = e.X - 1;
+					ScrollBottom   = e.Y - 1;
 					break;
 			    case CMoveType.INSERT_LINE:
 					this.InsertLine(e.Postition);

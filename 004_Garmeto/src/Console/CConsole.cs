@@ -12,7 +12,6 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 using System.Text;
-using Garmeto.Utility;
 using Garmeto.Client;
 
 namespace Garmeto.Console

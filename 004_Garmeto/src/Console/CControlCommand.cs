@@ -10,6 +10,11 @@ namespace Garmeto.Console
         private int m_nMaximum;
 
         /// <summary>
+        /// Data store row shown on the first screen row.
+        /// </summary>
+        internal int Top { get { return m_nMaximum - m_Parent.Screen.Rows + 1; } }
+
+        /// <summary>
         /// 制御コマンドを作成する
         /// </summary>
         /// <param name="Parent">データの親クラス</param>

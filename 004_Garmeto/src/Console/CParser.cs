@@ -1,5 +1,13 @@
 using System;
 using System.Collections;
+using static Garmeto.Console.SControlSequence;
+using static Garmeto.Console.SControlCommand;
+using static Garmeto.Console.SMode;
+using static Garmeto.Console.SLED;
+using static Garmeto.Console.SLineSize;
+using static Garmeto.Console.SCharacterAttribute;
+using static Garmeto.Console.SCharacterSet;
+using static Garmeto.Console.SControlResponse;
 
 namespace Garmeto.Console
 {
@@ -201,15 +209,20 @@ namespace Garmeto.Console
 
 				default:
 					// Digits build up the current parameter inside m_ControlSequence; any other
-					// character not matched above, such as '?', is dropped while the sequence
-					// stays in CSI state. This is how ESC [ ? 1 c and ESC [ ? 25 h reach their
-					// final letter with only the numbers kept.
+					// character below '@' not matched above, such as '?', is dropped while the
+					// sequence stays in CSI state. This is how ESC [ ? 1 c and ESC [ ? 25 h reach
+					// their final letter with only the numbers kept. An unknown final byte ('@' and
+					// above) ends the sequence.
 					if( ( c >= '0' )&&( c <= '9' ) )
 					{
 						m_ControlSequence.SetParam( c );
 						// Clearing NewParam makes the next digit extend the same parameter, so "1"
 						// then "2" build 12 rather than two parameters.
 						m_ControlSequence.NewParam = false;
+					}
+					else if( c >= '@' )
+					{
+						m_ControlSequence.Init();
 					}
 					return( true );
 			}
@@ -409,14 +422,14 @@ namespace Garmeto.Console
 					case 'H':	// ESC [ Pn H	CUP
 						m_uControlCommand = CONTROL_CSI_CUP;
 
-						if( m_ControlSequence.ParamCount != 2 )
+						if( m_ControlSequence.ParamCount <= 0 )
 						{
 							break;
 						}
-						// CUP arrives 1-based and is stored 0-based, clamped so a 0 parameter
-						// still gives row or column 0; for example ESC [ 5 ; 10 H gives parameters
-						// 4 and 9. With any count other than two parameters, no position is added
-						// and callers see an empty list.
+						// CUP arrives 1-based and is stored 0-based, clamped so a 0 or missing
+						// parameter still gives row or column 0; for example ESC [ 5 ; 10 H gives
+						// parameters 4 and 9. Without parameters no position is added and callers
+						// see an empty list.
 						m_lstParameter.Add( ( m_ControlSequence[ 0 ] - 1 ) < 0 ? 0 : ( m_ControlSequence[ 0 ] - 1 ) );
 						m_lstParameter.Add( ( m_ControlSequence[ 1 ] - 1 ) < 0 ? 0 : ( m_ControlSequence[ 1 ] - 1 ) );
 						break;
@@ -424,14 +437,13 @@ namespace Garmeto.Console
 					case 'f':	// ESC [ Pn f	HVP
 						m_uControlCommand = CONTROL_CSI_HVP;
 
-						if( m_ControlSequence.ParamCount != 2 )
+						if( m_ControlSequence.ParamCount <= 0 )
 						{
 							break;
 						}
-						// HVP passes both values through as received, without the 1-based to
-						// 0-based shift that CUP applies, so the handler must adjust them itself.
-						m_lstParameter.Add( m_ControlSequence[ 0 ] );
-						m_lstParameter.Add( m_ControlSequence[ 1 ] );
+						// Same as CUP.
+						m_lstParameter.Add( ( m_ControlSequence[ 0 ] - 1 ) < 0 ? 0 : ( m_ControlSequence[ 0 ] - 1 ) );
+						m_lstParameter.Add( ( m_ControlSequence[ 1 ] - 1 ) < 0 ? 0 : ( m_ControlSequence[ 1 ] - 1 ) );
 						break;
 
 					default:
@@ -583,7 +595,7 @@ namespace Garmeto.Console
 			{
 				// Each value is added to the list before the switch, so on an unsupported value
 				// the list still holds the values before it while the attributes are reset and
-				// false is returned.
+				// the sequence is consumed.
 				int n = m_ControlSequence[ i ];
 				m_lstParameter.Add( n );
 				switch( n )
@@ -688,7 +700,7 @@ namespace Garmeto.Console
 					default:
 						m_Parent.CharacterAttribute.Init();
 						m_ControlSequence.Init();
-						return( false );
+						return( true );
 				}
 			}
 			m_uControlCommand = CONTROL_CSI_SGR;
@@ -1030,7 +1042,7 @@ namespace Garmeto.Console
 							default:
 								m_Parent.Mode.Init();
 								m_ControlSequence.Init();
-								return( false );
+								return( true );
 						}
 						break;
 					
@@ -1122,7 +1134,7 @@ namespace Garmeto.Console
 							default:
 								m_Parent.Mode.Init();
 								m_ControlSequence.Init();
-								return( false );
+								return( true );
 						}
 						break;
 
@@ -1278,7 +1290,7 @@ namespace Garmeto.Console
 
 			switch( n )
 			{
-				case 33:	// ESC [ 1 ~
+				case 36:	// ESC [ 1 ~
 					str = new byte[4];
 					str[0] = (byte)0x1b;
 					str[1] = (byte)'[';
@@ -1286,7 +1298,7 @@ namespace Garmeto.Console
 					str[3] = (byte)'~';
 					break;
 				
-				case 34:	// ESC [ 2 ~
+				case 45:	// ESC [ 2 ~
 					str = new byte[4];
 					str[0] = (byte)0x1b;
 					str[1] = (byte)'[';
@@ -1294,7 +1306,7 @@ namespace Garmeto.Console
 					str[3] = (byte)'~';
 					break;
 				
-				case 45:	// ESC [ 5 ~
+				case 33:	// ESC [ 5 ~
 					str = new byte[4];
 					str[0] = (byte)0x1b;
 					str[1] = (byte)'[';
@@ -1302,7 +1314,7 @@ namespace Garmeto.Console
 					str[3] = (byte)'~';
 					break;
 				
-				case 35:	// ESC [ 3 ~
+				case 46:	// ESC [ 3 ~
 					str = new byte[4];
 					str[0] = (byte)0x1b;
 					str[1] = (byte)'[';
@@ -1310,7 +1322,7 @@ namespace Garmeto.Console
 					str[3] = (byte)'~';
 					break;
 				
-				case 36:	// ESC [ 4 ~
+				case 35:	// ESC [ 4 ~
 					str = new byte[4];
 					str[0] = (byte)0x1b;
 					str[1] = (byte)'[';
@@ -1318,7 +1330,7 @@ namespace Garmeto.Console
 					str[3] = (byte)'~';
 					break;
 				
-				case 46:	// ESC [ 6 ~
+				case 34:	// ESC [ 6 ~
 					str = new byte[4];
 					str[0] = (byte)0x1b;
 					str[1] = (byte)'[';
@@ -1488,15 +1500,15 @@ namespace Garmeto.Console
 			{
 				case IDENT_CSI_REPORT_LINE_COL_NUMBER:
 					int i = 0;
-					int nCol = m_Parent.Screen.Cols;
+					int nCol = m_Parent.Caret.X + 1;
 					string colString = Convert.ToString( nCol );
 
-					// The reply carries the screen size in rows and columns, rows first, read from
-					// the parent at the time of the call.
-					int nRows = m_Parent.Screen.Rows;
+					// The reply carries the cursor position on the screen, 1-based, row first, read
+					// from the parent at the time of the call.
+					int nRows = m_Parent.Caret.Y - m_Parent.ControlCommand.Top + 1;
 					string rowsString = Convert.ToString( nRows );
 
-					// Length is ESC, '[', ';' and 'R' plus the digits; 24 rows by 80 columns gives
+					// Length is ESC, '[', ';' and 'R' plus the digits; row 24, column 80 gives
 					// ESC [ 2 4 ; 8 0 R, eight bytes.
 					str = new byte[ 4 + rowsString.Length + colString.Length ];
 

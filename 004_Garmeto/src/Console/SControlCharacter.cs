@@ -6,7 +6,7 @@ namespace Garmeto.Console {
 	/// </summary>
 	internal struct SControlCharacter {
 		/// <summary>
-		/// These chars hold the raw C0 codes plus DEL; SControlCommand has a matching CCM_CCH_
+		/// These chars hold the raw C0 codes plus DEL; SControlCommand has a matching CONTROL_C0_
 		/// value for each one.
 		/// </summary>
 		internal const char CCH_NUL		= '\x00';	// Null					^@

@@ -9,9 +9,9 @@ namespace Garmeto.Console {
 		/// These are plain values, not flags; a line has exactly one size.
 		/// </summary>
 		internal const uint LSZ_NUL			= 0x00;
-		internal const uint LSZ_DECDHL_T	= 0x01;		// ダブルハイトライン (上半分)
-		internal const uint LSZ_DECDHL_B	= 0x02;		// ダブルハイトライン (下半分)
-		internal const uint LSZ_DECSWL		= 0x03;		// シングルウィドスライン
-		internal const uint LSZ_DECDWL		= 0x04;		// ダブルウィドスライン
+		internal const uint LINE_ATTRIBUTE_DOUBLE_TOP	= 0x01;		// ダブルハイトライン (上半分)
+		internal const uint LINE_ATTRIBUTE_DOUBLE_BOTTOM	= 0x02;		// ダブルハイトライン (下半分)
+		internal const uint LINE_ATTRIBUTE_SINGLE		= 0x03;		// シングルウィドスライン
+		internal const uint LINE_ATTRIBUTE_DOUBLE_WIDTH		= 0x04;		// ダブルウィドスライン
 	}
 }
