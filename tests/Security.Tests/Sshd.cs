@@ -16,7 +16,7 @@ namespace Security.Tests
 		readonly string dir = Path.Combine(Path.GetTempPath(), "sshd_" + Guid.NewGuid().ToString("N"));
 		readonly Process proc;
 
-		public Sshd(string hostKey, string cipher, string mac)
+		public Sshd(string hostKey, string cipher, string mac, string extraConfig = "")
 		{
 			Directory.CreateDirectory(dir);
 			Directory.CreateDirectory("/run/sshd");
@@ -26,7 +26,7 @@ namespace Security.Tests
 			File.WriteAllText(conf, "Port " + Port + "\nListenAddress 127.0.0.1\nHostKey " + key +
 				"\nPidFile " + dir + "/sshd.pid\nKexAlgorithms diffie-hellman-group1-sha1\nHostKeyAlgorithms " + hostKey +
 				"\nCiphers " + cipher + "\nMACs " + mac + "\nPasswordAuthentication yes\nKbdInteractiveAuthentication no" +
-				"\nUsePAM yes\nPermitRootLogin no\nAllowUsers " + User + "\n");
+				"\nUsePAM yes\nPermitRootLogin no\nAllowUsers " + User + "\n" + extraConfig);
 			proc = Process.Start(new ProcessStartInfo("/usr/sbin/sshd", "-D -e -E " + dir + "/sshd.log -f " + conf) { UseShellExecute = false });
 			for (int i = 0; i < 100; i++)
 			{

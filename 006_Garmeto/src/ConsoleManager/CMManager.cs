@@ -7,7 +7,6 @@ using System.Windows.Forms;
 using System.ComponentModel;
 
 using CMControl;
-using Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh;
 
 
 namespace ConsoleManager

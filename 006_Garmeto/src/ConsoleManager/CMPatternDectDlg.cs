@@ -56,7 +56,7 @@ namespace ConsoleManager
         private void InitializeComponent()
         {
             this.components = new System.ComponentModel.Container();
-            System.ComponentModel.ComponentResourceManager componentResourceManager = new System.ComponentModel.ComponentResourceManager(typeof(ConsoleManager.CMPatternDectDlg));
+            System.ComponentModel.ComponentResourceManager componentResourceManager = new System.ComponentModel.ComponentResourceManager(typeof(global::ConsoleManager.CMPatternDectDlg));
             this.TxtDevice = new System.Windows.Forms.TextBox();
             this.TxtPort = new System.Windows.Forms.TextBox();
             this.TxtPattern = new System.Windows.Forms.TextBox();

@@ -102,7 +102,7 @@ namespace ConsoleManager
 
             Screen MainScrn = Screen.PrimaryScreen;
             Rectangle scrnRect = MainScrn.WorkingArea;
-            CMRegistry reg = new CMRegistry("SELNONOR");
+            VMLicense.VMRegistry reg = new VMLicense.VMRegistry("SELNONOR");
 
 
             if (reg["VTSManager\\UsePatternDect"] == null)
@@ -207,6 +207,11 @@ namespace ConsoleManager
                 reg["VTSManager\\UseXStart"] = "NO";
             }
 
+            if (reg["VTSManager\\AddpAddress"] == null)
+            {
+                reg["VTSManager\\AddpAddress"] = "224.0.5.128";
+            }
+
             reg["VTSManager\\Mode"] = CMManager.VTS_TYPE;
 
             if (reg["VTSManager\\TermColor"] == null)
@@ -278,12 +283,13 @@ namespace ConsoleManager
             }
             CMControl.CMSystem.SYSTEM_CHECK_INTERVAL = Convert.ToInt32(reg["VTSManager\\CheckInterval"].ToString());
             CMControl.CMSystem.SYSTEM_USE_XSTART = reg["VTSManager\\UseXStart"].ToString();
+            CMControl.CMSystem.SYSTEM_ADDP_ADDRESS = reg["VTSManager\\AddpAddress"].ToString();
         }
 
         private void DestoryRegistry()
         {
             // Registry
-            CMRegistry reg = new CMRegistry("SELNONOR");
+            VMLicense.VMRegistry reg = new VMLicense.VMRegistry("SELNONOR");
             reg["VTSManager\\XManager"] = CMControl.CMSystem.SYSTEM_XMANGER_PATH;
             reg["VTSManager\\RemoteAccess"] = CMControl.CMSystem.SYSTEM_REMOTE_ACCESS_PATH;
 
@@ -326,6 +332,7 @@ namespace ConsoleManager
             }
             reg["VTSManager\\CheckInterval"] = CMSystem.SYSTEM_CHECK_INTERVAL;
             reg["VTSManager\\UseXStart"] = CMSystem.SYSTEM_USE_XSTART;
+            reg["VTSManager\\AddpAddress"] = CMSystem.SYSTEM_ADDP_ADDRESS;
         }
 
         public void SaveInfo()
@@ -1082,7 +1089,7 @@ namespace ConsoleManager
         private void SyslogRecoveryTimer_Tick(object sender, System.EventArgs e)
         {
             ArrayList deadFiles;
-            CMRegistry reg = new CMRegistry("SELNONOR");
+            VMLicense.VMRegistry reg = new VMLicense.VMRegistry("SELNONOR");
 
             int logLimit = CMSystem.SYSTEM_LOG_KEEP_CYCLE;
             string limitDate;
@@ -1106,6 +1113,7 @@ namespace ConsoleManager
         {
             if (LogFileList == null) { LogFileList = new ArrayList(); }
             LogFileList.Clear();
+            if (System.IO.Directory.Exists(path)) SearchDir(path);
 
             ArrayList result = new ArrayList();
 

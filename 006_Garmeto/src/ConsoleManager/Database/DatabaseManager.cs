@@ -218,7 +218,7 @@ namespace ConsoleManager.Database
                     command.ExecuteNonQuery();
 
                     // 메일정보를 입력한다
-                    List<string> mailList = portLiveConfig.MailList();
+                    List<string> mailList = new List<string>(portLiveConfig.MailList());
                     foreach (string mail in mailList)
                     {
                         if (!string.IsNullOrEmpty(mail.Trim()))

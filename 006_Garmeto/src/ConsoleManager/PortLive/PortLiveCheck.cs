@@ -1,7 +1,7 @@
 using System;
 using System.Text;
 using ConsoleManager.Database;
-using Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Client;
+using Garmeto.Client;
 using System.Threading;
 using ConsoleManager.PortLive.EventArguments;
 
@@ -376,7 +376,7 @@ namespace ConsoleManager.PortLive
                                     PortLiveStatus portStatus = PortLiveStatus.FAIL;
                                     if (0 < _buffer.Length)
                                     {
-                                        portStatus = (FindCRLF(_buffer.GetBytes(true)) ? PortLiveStatus.OK : PortLiveStatus.NG);
+                                        portStatus = (FindCRLF(_buffer.GetBytes(true)) ? PortLiveStatus.SUCCESS : PortLiveStatus.FAIL);
                                     }
                                     else
                                     {
@@ -421,7 +421,7 @@ namespace ConsoleManager.PortLive
                                     if (0 < _buffer.Length)
                                     {
                                         Console.WriteLine("[" + _ssh.Hostname + ":" + _ssh.Port + "] Port OK");
-                                        portStatus = (FindCRLF(_buffer.GetBytes(true)) ? PortLiveStatus.OK : PortLiveStatus.NG);
+                                        portStatus = (FindCRLF(_buffer.GetBytes(true)) ? PortLiveStatus.SUCCESS : PortLiveStatus.FAIL);
                                     }
                                     else
                                     {
@@ -466,7 +466,7 @@ namespace ConsoleManager.PortLive
                                 PortLiveStatus portStatus = PortLiveStatus.FAIL;
                                 if (0 < _buffer.Length)
                                 {
-                                    portStatus = (FindCRLF(_buffer.GetBytes(true)) ? PortLiveStatus.OK : PortLiveStatus.NG);
+                                    portStatus = (FindCRLF(_buffer.GetBytes(true)) ? PortLiveStatus.SUCCESS : PortLiveStatus.FAIL);
                                 }
                                 else
                                 {

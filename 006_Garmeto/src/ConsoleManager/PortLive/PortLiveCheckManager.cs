@@ -234,11 +234,11 @@ namespace ConsoleManager.PortLive
                                         _portLiveCheck = new PortLiveCheck(_checkPort.Id);
                                         // Protocol codes map as follows: 3 is SSHAuto, 4 is Raw,
                                         // and any other value falls back to Telnet.
-                                        Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Client.SSH.SupportedProtocols protocol = Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Client.SSH.SupportedProtocols.Telnet;
+                                        Garmeto.Client.SSH.SupportedProtocols protocol = Garmeto.Client.SSH.SupportedProtocols.Telnet;
                                         if (3 == _checkPort.Protocol) {
-                                            protocol = Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Client.SSH.SupportedProtocols.SSHAuto;
+                                            protocol = Garmeto.Client.SSH.SupportedProtocols.SSHAuto;
                                         } else if (4 == _checkPort.Protocol) {
-                                            protocol = Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Client.SSH.SupportedProtocols.Raw;
+                                            protocol = Garmeto.Client.SSH.SupportedProtocols.Raw;
                                         }
                                         
                                         _portLiveCheck.Host                 = _checkPort.Host;

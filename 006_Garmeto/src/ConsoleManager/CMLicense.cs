@@ -1,0 +1,6 @@
+/*
+ * Program.cs imports the namespace CMLicense; the licence code itself is in VMLicense.
+ */
+namespace CMLicense
+{
+}
