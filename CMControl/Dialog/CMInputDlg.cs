@@ -84,13 +84,6 @@ namespace CMControl.Dialog
 				}
 				return values;
 			}
-			set
-			{
-				for (int i = 0; i < TxtValues.Length && i < value.Length; i++)
-				{
-					TxtValues[i].Text = value[i];
-				}
-			}
 		}
 	}
 }

@@ -4,7 +4,6 @@
 // a fresh data file made from CM_DATA.sql (as AppTests do); the dialogs are answered through
 // CMDeviceView.DialogAnswer.
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
@@ -83,7 +82,8 @@ namespace Security.Tests
 			string[] values = ((string)answer).Split('|');
 			if (dlg is CMInputDlg)
 			{
-				((CMInputDlg)dlg).Values = values;
+				for (int i = 0; i < values.Length; i++)
+					((Form)dlg).Controls["TxtValue" + i].Text = values[i];
 			}
 			else
 			{
