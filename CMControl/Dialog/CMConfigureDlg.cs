@@ -137,7 +137,7 @@ namespace CMControl.Dialog
 			CboFontName = new ComboBox();
 			CboFontName.Name = "CboFontName";
 			CboFontName.DropDownStyle = ComboBoxStyle.DropDown;
-			CboFontName.Location = new Point(130, 138);
+			CboFontName.Location = new Point(140, 138);
 			CboFontName.Size = new Size(200, 21);
 			foreach (FontFamily family in FontFamily.Families)
 			{
@@ -145,19 +145,19 @@ namespace CMControl.Dialog
 			}
 			PageTerminal.Controls.Add(CboFontName);
 			AddLabel(PageTerminal, "Size", 166);
-			NumFontSize = AddNumber(PageTerminal, "NumFontSize", 130, 166, 6, 72);
+			NumFontSize = AddNumber(PageTerminal, "NumFontSize", 140, 166, 6, 72);
 
 			// Port
 			PagePort = new TabPage("Port");
 			AddLabel(PagePort, "Name", 12);
 			TxtPortName = AddText(PagePort, "TxtPortName", 12);
 			AddLabel(PagePort, "TCP port", 40);
-			NumLocalPort = AddNumber(PagePort, "NumLocalPort", 130, 40, 1, 65535);
+			NumLocalPort = AddNumber(PagePort, "NumLocalPort", 140, 40, 1, 65535);
 			AddLabel(PagePort, "Protocol", 68);
 			CboProtocol = new ComboBox();
 			CboProtocol.Name = "CboProtocol";
 			CboProtocol.DropDownStyle = ComboBoxStyle.DropDownList;
-			CboProtocol.Location = new Point(130, 68);
+			CboProtocol.Location = new Point(140, 68);
 			CboProtocol.Size = new Size(100, 21);
 			CboProtocol.Items.AddRange(new object[] { "Telnet", "SSH", "Raw" });
 			PagePort.Controls.Add(CboProtocol);
@@ -169,12 +169,12 @@ namespace CMControl.Dialog
 			AddLabel(PageLog, "Log folder", 12);
 			TxtLogPath = AddText(PageLog, "TxtLogPath", 12);
 			AddLabel(PageLog, "Keep (days)", 40);
-			NumLogKeep = AddNumber(PageLog, "NumLogKeep", 130, 40, 1, 3650);
+			NumLogKeep = AddNumber(PageLog, "NumLogKeep", 140, 40, 1, 3650);
 			ChkSyslogAutoStart = AddCheck(PageLog, "ChkSyslogAutoStart", "Start the syslog at login", 68);
 			ChkPatternDect = AddCheck(PageLog, "ChkPatternDect", "Show syslog lines holding a pattern", 94);
 			AddLabel(PageLog, "Pattern", 124);
 			TxtPattern = AddText(PageLog, "TxtPattern", 124);
-			TxtPattern.Width = 160;
+			TxtPattern.Width = 150;
 			BtnPatternAdd = new Button();
 			BtnPatternAdd.Name = "BtnPatternAdd";
 			BtnPatternAdd.Text = "Add";
@@ -191,8 +191,8 @@ namespace CMControl.Dialog
 			PageLog.Controls.Add(BtnPatternRemove);
 			LstPattern = new ListBox();
 			LstPattern.Name = "LstPattern";
-			LstPattern.Location = new Point(130, 152);
-			LstPattern.Size = new Size(302, 134);
+			LstPattern.Location = new Point(140, 152);
+			LstPattern.Size = new Size(292, 134);
 			PageLog.Controls.Add(LstPattern);
 
 			TabMain.TabPages.Add(PageGeneral);
@@ -224,7 +224,7 @@ namespace CMControl.Dialog
 			Label label = new Label();
 			label.Text = text;
 			label.Location = new Point(12, y + 3);
-			label.Size = new Size(116, 16);
+			label.Size = new Size(126, 16);
 			tab.Controls.Add(label);
 			return label;
 		}
@@ -233,8 +233,8 @@ namespace CMControl.Dialog
 		{
 			TextBox text = new TextBox();
 			text.Name = name;
-			text.Location = new Point(130, y);
-			text.Size = new Size(302, 21);
+			text.Location = new Point(140, y);
+			text.Size = new Size(292, 21);
 			tab.Controls.Add(text);
 			return text;
 		}
@@ -266,7 +266,7 @@ namespace CMControl.Dialog
 		{
 			Button button = new Button();
 			button.Name = name;
-			button.Location = new Point(130, y - 2);
+			button.Location = new Point(140, y - 2);
 			button.Size = new Size(76, 23);
 			button.FlatStyle = FlatStyle.Flat;
 			button.Click += new EventHandler(BtnColor_Click);
