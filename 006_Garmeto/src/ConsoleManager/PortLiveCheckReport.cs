@@ -1,8 +1,8 @@
 /*
  * Dialog for browsing saved port-liveness HTML reports: choosing a day lists the matching files
  * from the portreport folder under the application path, and selecting a list item shows that file
- * in the embedded browser. Each list item's Tag carries the full path, which the selection handler
- * turns into the browser URL.
+ * in the embedded browser (on Mono, which has no browser engine, its text in a text box). Each list
+ * item's Tag carries the full path, which the selection handler turns into the browser URL.
  */
 using System;
 using System.Drawing;
@@ -26,6 +26,7 @@ namespace ConsoleManager
 		private System.Windows.Forms.ListView lsvReport;
 		private CMControl.Controls.CMBitmapButton btnClose;
 		private System.Windows.Forms.ColumnHeader columnHeader1;
+		private System.Windows.Forms.TextBox txtReport;
 		private static string[] SEP = new string[]{"/"};
 
 		public PortLiveCheckReport()
@@ -34,6 +35,19 @@ namespace ConsoleManager
 			// Windows Form 디자이너 지원에 필요합니다.
 			//
 			InitializeComponent();
+
+			// Mono의 WebBrowser에는 HTML 엔진이 없어(Url = null은 NullReferenceException) 아무것도
+			// 보이지 않으므로, 그 자리의 txtReport에 보고서의 글자를 보인다.
+			if (Type.GetType("Mono.Runtime") != null)
+			{
+				txtReport = new System.Windows.Forms.TextBox();
+				txtReport.Multiline = txtReport.ReadOnly = true;
+				txtReport.WordWrap = false;
+				txtReport.ScrollBars = System.Windows.Forms.ScrollBars.Both;
+				txtReport.Bounds = webReport.Bounds;
+				this.Controls.Add(txtReport);
+				txtReport.BringToFront();
+			}
 
 			// Setting Value here raises ValueChanged when it differs from the designer value,
 			// which fills the list for today as the dialog opens.
@@ -150,7 +164,7 @@ namespace ConsoleManager
 
 		private void dtpReport_ValueChanged(object sender, System.EventArgs e)
 		{
-			webReport.Url = null;
+			ShowReport(null);
 			System.Text.StringBuilder sb = new System.Text.StringBuilder();
 			sb.Append(Program.ApplicationPath).Append("/");
 			sb.Append("portreport");
@@ -158,11 +172,11 @@ namespace ConsoleManager
 			filter.Append("[");
 			filter.Append(dtpReport.Value.ToString("yyyyMMdd"));
 			// Brackets are not wildcards for GetFiles, so the filter matches names made of a
-			// literal open bracket, the day's eight digits, anything, then ]pr.html; a missing
-			// portreport folder makes GetFiles throw.
+			// literal open bracket, the day's eight digits, anything, then ]pr.html; before the
+			// first round there is no portreport folder and so no report.
 			filter.Append("*]pr.html");
-			string[] reportfiles = System.IO.Directory.GetFiles(sb.ToString(),filter.ToString(),
-				System.IO.SearchOption.TopDirectoryOnly);
+			string[] reportfiles = (!System.IO.Directory.Exists(sb.ToString()) ? new string[0] : System.IO.Directory.GetFiles(sb.ToString(),filter.ToString(),
+				System.IO.SearchOption.TopDirectoryOnly));
 			lsvReport.Items.Clear();
 			foreach(string filename in reportfiles)
 			{
@@ -181,12 +195,28 @@ namespace ConsoleManager
 			if(lsvReport.SelectedItems == null || 0 >= lsvReport.SelectedItems.Count
 				|| lsvReport.SelectedItems[0] == null)
 			{
-				webReport.Url = null;
+				ShowReport(null);
 				return;
 			}
 			System.Windows.Forms.ListViewItem selItem = lsvReport.SelectedItems[0];
 			string filename = (string)selItem.Tag;
-			webReport.Url = new Uri(filename);
+			ShowReport(filename);
+		}
+
+		private void ShowReport(string filename)
+		{
+			if (txtReport == null) webReport.Url = (filename == null ? null : new Uri(filename));
+			else txtReport.Text = (filename == null ? "" : ReportText(filename));
+		}
+
+		// 보고서 HTML의 글자: 한 행에 한 줄, 칸 사이는 탭
+		private static string ReportText(string filename)
+		{
+			string text = System.Text.RegularExpressions.Regex.Replace(System.IO.File.ReadAllText(filename, System.Text.Encoding.Default),
+				"<head>.*</head>|[\r\n\t]", "", System.Text.RegularExpressions.RegexOptions.Singleline);
+			text = System.Text.RegularExpressions.Regex.Replace(text, "</tr>|<br>", "\r\n");
+			text = System.Text.RegularExpressions.Regex.Replace(text, "</t[dh]>", "\t");
+			return System.Text.RegularExpressions.Regex.Replace(text, "<[^>]*>|&nbsp;", "");
 		}
 
 		private void btnClose_Click(object sender, System.EventArgs e)

@@ -539,17 +539,17 @@ namespace ConsoleManager.PortLive
 
         #region Send Mail
         /// <summary>
-        /// Sends one HTML message to every address in config.MailList through a fixed SMTP host on
-        /// port 587 with SSL. It returns false on any exception, so the caller only logs the
-        /// failure.
+        /// Sends one HTML message to every address in config.MailList through the SMTP server of the
+        /// settings (Constants.SmtpServer, SmtpPort, SmtpSsl). It returns false on any exception, so
+        /// the caller only logs the failure.
         /// </summary>
         private bool SendMail(PortLiveConfig config, string toSubject, string toBody) {
             try {
-                string smtp             = "smtp.gmail.com";
-                string gmailId          = "YOUR_SMTP_USER";
-                string gmailPassword    = "YOUR_SMTP_PASSWORD";
-                string fromEMail        = "reports@mailer.example";
-                string fromName         = "VTS Manager";
+                string smtp             = Constants.SmtpServer;
+                string gmailId          = Constants.SEND_MAIL_SMTP_ID;
+                string gmailPassword    = Constants.SEND_MAIL_SMTP_PASSWORD;
+                string fromEMail        = Constants.SEND_MAIL_ADDRESS;
+                string fromName         = Constants.SEND_MAIL_NAME;
 
                 // Configure the mail message
                 MailMessage message = new MailMessage();
@@ -569,9 +569,9 @@ namespace ConsoleManager.PortLive
 
 
                 SmtpClient smtpClient   = new SmtpClient(smtp);
-                smtpClient.Port         = 587;
+                smtpClient.Port         = Constants.SmtpPort;
                 smtpClient.Credentials  = new NetworkCredential(gmailId, gmailPassword);
-                smtpClient.EnableSsl    = true;
+                smtpClient.EnableSsl    = Constants.SmtpSsl;
                 smtpClient.Send(message);
                 return true;
             }
