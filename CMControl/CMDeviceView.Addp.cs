@@ -61,6 +61,7 @@ namespace CMControl
 		private static bool MakeDevicePayload(DEVICE_INFO device, bool password, out PAYLOAD_FORMAT pf)
 		{
 			pf = new PAYLOAD_FORMAT();
+			if (device.MAC.Trim().Length == 0) return false;
 			try
 			{
 				pf.Set(ADDP_CODE.ADDP_MAC, PhysicalAddress.Parse(device.MAC.Trim().ToUpper()).GetAddressBytes());
@@ -69,7 +70,6 @@ namespace CMControl
 			{
 				return false;
 			}
-			if (pf.Get(ADDP_CODE.ADDP_MAC).Length == 0) return false;
 			if (password) pf.Set(ADDP_CODE.ADDP_PASSWORD, Encoding.Default.GetBytes(device.Passwd));
 			return true;
 		}

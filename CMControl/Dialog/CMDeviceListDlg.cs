@@ -25,25 +25,25 @@ namespace CMControl.Dialog
 			this.MinimizeBox = false;
 			this.ShowInTaskbar = false;
 			this.StartPosition = FormStartPosition.CenterParent;
-			this.ClientSize = new Size(624, 277);
+			this.ClientSize = new Size(784, 277);
 
 			LstDevice = new ListView();
 			LstDevice.Name = "LstDevice";
 			LstDevice.Location = new Point(12, 12);
-			LstDevice.Size = new Size(600, 218);
+			LstDevice.Size = new Size(760, 218);
 			LstDevice.View = View.Details;
 			LstDevice.CheckBoxes = checkBoxes;
 			LstDevice.FullRowSelect = true;
 			foreach (string column in columns)
 			{
-				LstDevice.Columns.Add(column, 600 / columns.Length - 1, HorizontalAlignment.Left);
+				LstDevice.Columns.Add(column, TextWidth(column), HorizontalAlignment.Left);
 			}
 			this.Controls.Add(LstDevice);
 
 			BtnOK = new Button();
 			BtnOK.Text = "OK";
 			BtnOK.DialogResult = DialogResult.OK;
-			BtnOK.Location = new Point(checkBoxes ? 456 : 537, 242);
+			BtnOK.Location = new Point(checkBoxes ? 616 : 697, 242);
 			BtnOK.Size = new Size(75, 23);
 			this.Controls.Add(BtnOK);
 			this.AcceptButton = BtnOK;
@@ -54,7 +54,7 @@ namespace CMControl.Dialog
 				BtnCancel = new Button();
 				BtnCancel.Text = "Cancel";
 				BtnCancel.DialogResult = DialogResult.Cancel;
-				BtnCancel.Location = new Point(537, 242);
+				BtnCancel.Location = new Point(697, 242);
 				BtnCancel.Size = new Size(75, 23);
 				this.Controls.Add(BtnCancel);
 				this.CancelButton = BtnCancel;
@@ -68,6 +68,17 @@ namespace CMControl.Dialog
 			item.Tag = tag;
 			item.Checked = true;
 			LstDevice.Items.Add(item);
+
+			// Each column as wide as its header or its widest cell.
+			for (int i = 0; i < values.Length && i < LstDevice.Columns.Count; i++)
+			{
+				LstDevice.Columns[i].Width = Math.Max(LstDevice.Columns[i].Width, TextWidth(values[i]) + (i == 0 && LstDevice.CheckBoxes ? 20 : 0));
+			}
+		}
+
+		private int TextWidth(string text)
+		{
+			return TextRenderer.MeasureText(text, LstDevice.Font).Width + 10;
 		}
 
 		// Tags of the checked rows.

@@ -39,7 +39,7 @@ Arguments (defaults in brackets):
   --login ID, --login-password PW      console port login [root, dbps]
   --no-login [N,N,...]    no login on these console ports (all when no list is given)
   --max-seconds S         end after S seconds at most [3600]
-  --log FILE              append one line per event (requests, logins, uploads) ["-" = stdout]
+  --log FILE              append one line per event (requests, logins, uploads, commands) ["-" = stdout]
   --command-loop          command-loop mode (see above); --state FILE keeps the port states
                           between runs (each ssh session is a new process)
 """
@@ -237,6 +237,7 @@ def command_loop(args):
 		words = raw.split()
 		if not words:
 			continue
+		log("command " + " ".join(words))
 		cmd = words[0].lower()
 		if cmd in ("exit", "quit"):
 			break
@@ -286,11 +287,11 @@ def main():
 	p.add_argument("--command-loop", action="store_true")
 	p.add_argument("--state")
 	args = p.parse_args()
+	global log_file
+	log_file = args.log
 	if args.command_loop:
 		command_loop(args)
 		return
-	global log_file
-	log_file = args.log
 	args.ip = args.ip or args.bind
 	mac = bytes(int(x, 16) for x in re.split("[-:]", args.mac))
 	no_login = set()

@@ -9,6 +9,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.CompilerServices;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Windows.Forms;
@@ -85,14 +86,10 @@ namespace Security.Tests
 			try { Directory.Delete(dir, true); } catch (Exception) { }
 		}
 
-		static string StandIn()
+		// The stand-in in the source tree beside this file's folder.
+		static string StandIn([CallerFilePath] string source = "")
 		{
-			for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
-			{
-				string path = Path.Combine(d.FullName, "stubs", "device", "device.py");
-				if (File.Exists(path)) return path;
-			}
-			throw new FileNotFoundException("device.py");
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(source), "..", "..", "stubs", "device", "device.py"));
 		}
 
 		DialogResult Answer(object dlg)
@@ -216,21 +213,26 @@ namespace Security.Tests
 				"ForceCommand /usr/bin/python3 " + StandIn() + " --command-loop --state " + work + "/state --log " + work + "/log\n"))
 			{
 				CMPortView.PORT_RESET_SSH_PORT = sshd.Port;
-				AddDevice("127.0.0.1", Sshd.User, Sshd.Password);
+				AddDevice("127.0.0.1", Sshd.User, "wrong");
 				CMConnection.Execute("INSERT INTO VTS_PORT (DEVICE_ID, DEVICE_TYPE, PORT_ID, PORT_TYPE, PORT_NO, PORT_NAME) VALUES (?, ?, ?, ?, ?, ?)",
 					"1", "REAL", "2", "REAL", "2", "p2");
 				Login();
 				Select("vts");
 				list.Items[0].Selected = true;
-				Menu("Mnu_PortPortReset");
-				for (int i = 0; i < 1200 && shown.Count == 0; i++)
+				foreach (int answers in new[] { 1, 2 })
 				{
-					Application.DoEvents();
-					Thread.Sleep(50);
+					Menu("Mnu_PortPortReset");
+					for (int i = 0; i < 1200 && shown.Count < answers; i++)
+					{
+						Application.DoEvents();
+						Thread.Sleep(50);
+					}
+					CMConnection.Execute("UPDATE VTS_DEVICE SET DEVICE_PASSWD = ?", Sshd.Password);
 				}
 			}
 
-			Assert.Equal(new[] { "vts - p2|Off 0 2, On 0 2: done" }, shown.Single());
+			Assert.Equal(new[] { "vts - p2|Failed" }, shown[0]);
+			Assert.Equal(new[] { "vts - p2|Off 0 2, On 0 2: done" }, shown[1]);
 			string[] commands = File.ReadAllLines(Path.Combine(work, "log")).Where(l => !l.Contains("Status")).ToArray();
 			Assert.Equal(new[] { "command Off 0 2", "command On 0 2" }, commands);
 		}

@@ -121,8 +121,10 @@ namespace VMTerminal {
 										   object Sender,
 										   SSH.ConnectedArgs Args
 										   ) {
-			if(Args.Error != null)
+			if(Args.Error != null) {
 				Console.Write(Args.Error.Message);
+				this.ExecDisconnect();	// a failed login or connect ends here, without a Disconnected event
+			}
 		}
 
 		/// <summary>
