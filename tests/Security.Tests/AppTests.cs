@@ -13,33 +13,19 @@ using CMControl;
 using CMControl.Library;
 using ConsoleManager.Database;
 using Xunit;
+using static Security.Tests.ProgramFolder;
 using MainForm = global::ConsoleManager.ConsoleManager;
 
 namespace Security.Tests
 {
 	public class AppTests : IDisposable
 	{
-		const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-
-		readonly string dir;
-		readonly string oldDir;
+		readonly ProgramFolder program;
 		readonly List<MainForm> forms = new List<MainForm>();
 
 		public AppTests()
 		{
-			dir = Path.Combine(Path.GetTempPath(), "apptest_" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(Path.Combine(dir, "data"));
-			File.Copy(FindSchema(), Path.Combine(dir, "data", "CM_DATA.sql"));
-
-			// The program runs from its own folder: current directory (CMSystem.SYSTEM_PATH) and
-			// Program.ApplicationPath (DatabaseManager, whose connection string is made once).
-			oldDir = Directory.GetCurrentDirectory();
-			Directory.SetCurrentDirectory(dir);
-			CMSystem.SYSTEM_PATH = dir;
-			CMSystem.DB_ALIVE = true;
-			Type program = typeof(MainForm).Assembly.GetType("ConsoleManager.Program");
-			program.GetField("_applicationPath", Any).SetValue(null, dir.Replace('\\', '/'));
-			typeof(DatabaseManager).GetField("_databaseManager", Any).SetValue(null, Activator.CreateInstance(typeof(DatabaseManager), true));
+			program = new ProgramFolder("apptest_");
 		}
 
 		public void Dispose()
@@ -53,20 +39,7 @@ namespace Security.Tests
 					cm.Dispose();
 				}
 			}
-			Directory.SetCurrentDirectory(oldDir);
-			try { Directory.Delete(dir, true); } catch (Exception) { }
-		}
-
-		static string FindSchema()
-		{
-			string copied = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "CM_DATA.sql");
-			if (File.Exists(copied)) return copied;
-			for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
-			{
-				string path = Path.Combine(d.FullName, "006_Garmeto", "src", "ConsoleManager", "data", "CM_DATA.sql");
-				if (File.Exists(path)) return path;
-			}
-			throw new FileNotFoundException("CM_DATA.sql");
+			program.Dispose();
 		}
 
 		MainForm NewForm()
@@ -74,11 +47,6 @@ namespace Security.Tests
 			MainForm cm = new MainForm();
 			forms.Add(cm);
 			return cm;
-		}
-
-		static object Get(object o, string name)
-		{
-			return o.GetType().GetField(name, Any).GetValue(o);
 		}
 
 		static void Call(object o, string name, params object[] args)
@@ -202,7 +170,7 @@ namespace Security.Tests
 		public void ImportSwapsTheDataFileButKeepsThePassword()
 		{
 			MainForm cm = NewForm();
-			string export = Path.Combine(dir, "export.vme");
+			string export = Path.Combine(program.Dir, "export.vme");
 
 			global::ConsoleManager.CMBackupDlg dlg = new global::ConsoleManager.CMBackupDlg();
 			dlg.Owner = cm;
@@ -220,7 +188,7 @@ namespace Security.Tests
 
 			Assert.Equal("changed1", CMSystem.GetInstance().GetSystemPassword());
 			Assert.Empty(CMConnection.Select("SELECT DEVICE_NO FROM VTS_DEVICE"));
-			Assert.Single(Directory.GetFiles(Path.Combine(dir, "data"), "BD_*.vme"));
+			Assert.Single(Directory.GetFiles(Path.Combine(program.Dir, "data"), "BD_*.vme"));
 		}
 
 		[Fact]

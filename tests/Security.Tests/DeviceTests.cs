@@ -17,17 +17,16 @@ using CMControl;
 using CMControl.Library;
 using ConsoleManager.Database;
 using Xunit;
+using static Security.Tests.ProgramFolder;
 using MainForm = global::ConsoleManager.ConsoleManager;
 
 namespace Security.Tests
 {
 	public class DeviceTests : IDisposable
 	{
-		const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 		const string Mac = "00-40-9D-00-00-01";
 
-		readonly string dir;
-		readonly string oldDir;
+		readonly ProgramFolder program;
 		readonly string oldAddp;
 		readonly MainForm cm;
 		readonly CMDeviceView deviceView;
@@ -44,16 +43,7 @@ namespace Security.Tests
 
 		public DeviceTests()
 		{
-			dir = Path.Combine(Path.GetTempPath(), "devtest_" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(Path.Combine(dir, "data"));
-			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "CM_DATA.sql"), Path.Combine(dir, "data", "CM_DATA.sql"));
-			oldDir = Directory.GetCurrentDirectory();
-			Directory.SetCurrentDirectory(dir);
-			CMSystem.SYSTEM_PATH = dir;
-			CMSystem.DB_ALIVE = true;
-			Type program = typeof(MainForm).Assembly.GetType("ConsoleManager.Program");
-			program.GetField("_applicationPath", Any).SetValue(null, dir);
-			typeof(DatabaseManager).GetField("_databaseManager", Any).SetValue(null, Activator.CreateInstance(typeof(DatabaseManager), true));
+			program = new ProgramFolder("devtest_");
 
 			device = Process.Start(new ProcessStartInfo("python3", StandIn() + " --addp-port 0 --http-port 0 --console-base 0")
 				{ UseShellExecute = false, RedirectStandardOutput = true });
@@ -82,8 +72,7 @@ namespace Security.Tests
 			cm.Dispose();
 			device.Kill();
 			device.WaitForExit();
-			Directory.SetCurrentDirectory(oldDir);
-			try { Directory.Delete(dir, true); } catch (Exception) { }
+			program.Dispose();
 		}
 
 		// The stand-in in the source tree beside this file's folder.
@@ -177,7 +166,7 @@ namespace Security.Tests
 		[Fact]
 		public void UpgradeFirmwareReportsTheBytesTheDeviceReceived()
 		{
-			firmware = Path.Combine(dir, "fw.bin");
+			firmware = Path.Combine(program.Dir, "fw.bin");
 			File.WriteAllBytes(firmware, new byte[123456]);
 			CMDeviceView.DEVICE_CHECK_PORT = http;
 			AddDevice("127.0.0.1", "", "");
@@ -206,9 +195,9 @@ namespace Security.Tests
 		[Fact]
 		public void PortResetSwitchesThePortOffAndOnThroughSshd()
 		{
-			string work = Path.Combine(dir, "cmd");
+			string work = Path.Combine(program.Dir, "cmd");
 			Directory.CreateDirectory(work);
-			Process.Start("chmod", "777 " + dir + " " + work).WaitForExit();	// the forced command runs as the test user
+			Process.Start("chmod", "777 " + program.Dir + " " + work).WaitForExit();	// the forced command runs as the test user
 			using (Sshd sshd = new Sshd("ssh-rsa", "aes128-cbc", "hmac-sha1",
 				"ForceCommand /usr/bin/python3 " + StandIn() + " --command-loop --state " + work + "/state --log " + work + "/log\n"))
 			{

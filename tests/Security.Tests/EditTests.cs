@@ -18,16 +18,14 @@ using CMControl.Dialog;
 using CMControl.Library;
 using ConsoleManager.Database;
 using Xunit;
+using static Security.Tests.ProgramFolder;
 using MainForm = global::ConsoleManager.ConsoleManager;
 
 namespace Security.Tests
 {
 	public class EditTests : IDisposable
 	{
-		const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-
-		readonly string dir;
-		readonly string oldDir;
+		readonly ProgramFolder program;
 		readonly MainForm cm;
 		readonly CMDeviceView deviceView;
 		readonly CMPortView portView;
@@ -42,16 +40,7 @@ namespace Security.Tests
 
 		public EditTests()
 		{
-			dir = Path.Combine(Path.GetTempPath(), "edittest_" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(Path.Combine(dir, "data"));
-			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "CM_DATA.sql"), Path.Combine(dir, "data", "CM_DATA.sql"));
-			oldDir = Directory.GetCurrentDirectory();
-			Directory.SetCurrentDirectory(dir);
-			CMSystem.SYSTEM_PATH = dir;
-			CMSystem.DB_ALIVE = true;
-			Type program = typeof(MainForm).Assembly.GetType("ConsoleManager.Program");
-			program.GetField("_applicationPath", Any).SetValue(null, dir);
-			typeof(DatabaseManager).GetField("_databaseManager", Any).SetValue(null, Activator.CreateInstance(typeof(DatabaseManager), true));
+			program = new ProgramFolder("edittest_");
 
 			CMDeviceView.DialogAnswer = Answer;
 			cm = new MainForm();
@@ -69,8 +58,7 @@ namespace Security.Tests
 			((global::ConsoleManager.PortLive.PortLiveCheckManager)Get("_portLiveCheckManager")).Stop();
 			if (cm.LoginStatus) cm.LoginStatus = false;
 			cm.Dispose();
-			Directory.SetCurrentDirectory(oldDir);
-			try { Directory.Delete(dir, true); } catch (Exception) { }
+			program.Dispose();
 		}
 
 		DialogResult Answer(object dlg)

@@ -20,31 +20,22 @@ using CMControl;
 using CMControl.Library;
 using ConsoleManager.Database;
 using Xunit;
+using static Security.Tests.ProgramFolder;
 using MainForm = global::ConsoleManager.ConsoleManager;
 
 namespace Security.Tests
 {
 	public class PortLiveTests : IDisposable
 	{
-		const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 		const string Settings = @"Software\SELNONOR\VTSManager";
 
-		readonly string dir;
-		readonly string oldDir;
+		readonly ProgramFolder program;
 		MainForm cm;
 		Process device;
 
 		public PortLiveTests()
 		{
-			dir = Path.Combine(Path.GetTempPath(), "pltest_" + Guid.NewGuid().ToString("N"));
-			Directory.CreateDirectory(Path.Combine(dir, "data"));
-			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "CM_DATA.sql"), Path.Combine(dir, "data", "CM_DATA.sql"));
-			oldDir = Directory.GetCurrentDirectory();
-			Directory.SetCurrentDirectory(dir);
-			CMSystem.SYSTEM_PATH = dir;
-			CMSystem.DB_ALIVE = true;
-			typeof(MainForm).Assembly.GetType("ConsoleManager.Program").GetField("_applicationPath", Any).SetValue(null, dir);
-			typeof(DatabaseManager).GetField("_databaseManager", Any).SetValue(null, Activator.CreateInstance(typeof(DatabaseManager), true));
+			program = new ProgramFolder("pltest_");
 			DatabaseManager.Instance.InitTable();
 			CMConnection.Execute("INSERT INTO VTS_DEVICE (DEVICE_NO, DEVICE_TYPE, DEVICE_NAME, DEVICE_IP, PARENT_NO) VALUES (?, ?, ?, ?, ?)",
 				"1", "REAL_DEV", "vts", "127.0.0.1", "REAL");
@@ -67,13 +58,7 @@ namespace Security.Tests
 				foreach (string name in new[] { "SmtpServer", "SmtpPort", "SmtpSsl" })
 					if (key != null) key.DeleteValue(name, false);
 			}
-			Directory.SetCurrentDirectory(oldDir);
-			try { Directory.Delete(dir, true); } catch (Exception) { }
-		}
-
-		static object Get(object o, string name)
-		{
-			return o.GetType().GetField(name, Any).GetValue(o);
+			program.Dispose();
 		}
 
 		static void Call(object o, string name)
@@ -117,7 +102,7 @@ namespace Security.Tests
 			Assert.True(DatabaseManager.Instance.UpdatePortLiveConfig(config, devices));
 
 			cm = new MainForm();
-			string folder = Path.Combine(dir, "portreport");
+			string folder = Path.Combine(program.Dir, "portreport");
 			for (int i = 0; i < 1200; i++)
 			{
 				if (Directory.Exists(folder) && Directory.GetFiles(folder).Length > 0)
@@ -266,9 +251,9 @@ namespace Security.Tests
 			List<PortLiveDevice> devices = DatabaseManager.Instance.GetPortLiveDevice(false);
 			devices.Single().PortList().Single().Status = PortLiveStatus.SUCCESS;
 			string html = new global::ConsoleManager.PortLive.PortLiveCheckManager().PortLiveReport(new DateTime(2024, 1, 5, 9, 0, 0), devices);
-			Directory.CreateDirectory(Path.Combine(dir, "portreport"));
+			Directory.CreateDirectory(Path.Combine(program.Dir, "portreport"));
 			foreach (string name in new[] { "[20240105 0900]pr.html", "[20240105 1530]pr.html", "[20240106 0900]pr.html" })
-				File.WriteAllText(Path.Combine(dir, "portreport", name), html);
+				File.WriteAllText(Path.Combine(program.Dir, "portreport", name), html);
 
 			((DateTimePicker)Get(viewer, "dtpReport")).Value = new DateTime(2024, 1, 5);
 			Assert.Equal(new[] { "[20240105 0900]pr.html", "[20240105 1530]pr.html" }, list.Items.Cast<ListViewItem>().Select(i => i.Text).OrderBy(s => s));

@@ -19,33 +19,22 @@ using CMControl.Library;
 using ConsoleManager.Database;
 using Microsoft.Win32;
 using Xunit;
+using static Security.Tests.ProgramFolder;
 using MainForm = global::ConsoleManager.ConsoleManager;
 
 namespace Security.Tests
 {
 	public class SyslogTests : IDisposable
 	{
-		const BindingFlags Any = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
-
-		readonly string dir;
-		readonly string oldDir;
+		readonly ProgramFolder program;
 		readonly string logDir;
 		readonly SynchronizationContext oldContext = SynchronizationContext.Current;
 		MainForm cm;
 
 		public SyslogTests()
 		{
-			dir = Path.Combine(Path.GetTempPath(), "syslogtest_" + Guid.NewGuid().ToString("N"));
-			logDir = Path.Combine(dir, "log") + Path.DirectorySeparatorChar;
-			Directory.CreateDirectory(Path.Combine(dir, "data"));
-			File.Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "data", "CM_DATA.sql"), Path.Combine(dir, "data", "CM_DATA.sql"));
-			oldDir = Directory.GetCurrentDirectory();
-			Directory.SetCurrentDirectory(dir);
-			CMSystem.SYSTEM_PATH = dir;
-			CMSystem.DB_ALIVE = true;
-			Type program = typeof(MainForm).Assembly.GetType("ConsoleManager.Program");
-			program.GetField("_applicationPath", Any).SetValue(null, dir);
-			typeof(DatabaseManager).GetField("_databaseManager", Any).SetValue(null, Activator.CreateInstance(typeof(DatabaseManager), true));
+			program = new ProgramFolder("syslogtest_");
+			logDir = Path.Combine(program.Dir, "log") + Path.DirectorySeparatorChar;
 
 			// The main form's thread: events posted by the syslog listener run when it pumps.
 			SynchronizationContext.SetSynchronizationContext(new WindowsFormsSynchronizationContext());
@@ -60,13 +49,7 @@ namespace Security.Tests
 			((global::ConsoleManager.PortLive.PortLiveCheckManager)Get(cm, "_portLiveCheckManager")).Stop();
 			cm.Dispose();
 			SynchronizationContext.SetSynchronizationContext(oldContext);
-			Directory.SetCurrentDirectory(oldDir);
-			try { Directory.Delete(dir, true); } catch (Exception) { }
-		}
-
-		static object Get(object o, string name)
-		{
-			return o.GetType().GetField(name, Any).GetValue(o);
+			program.Dispose();
 		}
 
 		static T Find<T>(Control parent, string name) where T : Control
