@@ -126,22 +126,6 @@ namespace CMControl
 			ShowChange(parent.RootType, deviceNo);
 		}
 
-		// Next PORT_ID within a device.
-		internal static string GetNewPortID(string deviceNo)
-		{
-			ArrayList rows = CMConnection.Select("SELECT PORT_ID FROM VTS_PORT WHERE DEVICE_ID = ?", deviceNo);
-			long max = 0;
-			if (rows != null)
-			{
-				foreach (string[] row in rows)
-				{
-					long id;
-					if (Int64.TryParse(row[0], out id) && id > max) max = id;
-				}
-			}
-			return (max + 1).ToString();
-		}
-
 		// "&New Group": a *_GRP node under the selected root or group.
 		private void NewGroup()
 		{
@@ -254,7 +238,7 @@ namespace CMControl
 			foreach (PORT_INFO port in ports)
 			{
 				CMConnection.Execute("INSERT INTO VTS_PORT (DEVICE_ID, DEVICE_TYPE, PORT_ID, PORT_TYPE, OWNER_DEVICE_ID, OWNER_PORT_ID) VALUES (?, ?, ?, ?, ?, ?)",
-					device.DeviceNo, "VTAL", GetNewPortID(device.DeviceNo), "VTAL", port.DeviceID, port.PortID);
+					device.DeviceNo, "VTAL", CMConnection.GetNewNo("VTS_PORT", "PORT_ID", "DEVICE_ID = ?", device.DeviceNo), "VTAL", port.DeviceID, port.PortID);
 			}
 			ShowChange(device.RootType, device.DeviceNo);
 		}
@@ -291,7 +275,7 @@ namespace CMControl
 			if (server == null)
 			{
 				CMConnection.Execute("INSERT INTO VTS_PORT (DEVICE_ID, DEVICE_TYPE, PORT_ID, PORT_TYPE, PORT_NAME, DEST_IP) VALUES (?, ?, ?, ?, ?, ?)",
-					device.DeviceNo, "NTXP", GetNewPortID(device.DeviceNo), "NTXP", name, address);
+					device.DeviceNo, "NTXP", CMConnection.GetNewNo("VTS_PORT", "PORT_ID", "DEVICE_ID = ?", device.DeviceNo), "NTXP", name, address);
 			}
 			else
 			{

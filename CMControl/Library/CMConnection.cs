@@ -159,10 +159,11 @@ namespace CMControl.Library
 			}
 		}
 
-		// Next free number of a numeric TEXT key column (the largest + 1), as text.
-		public static string GetNewNo(string table, string column)
+		// Next free number of a numeric TEXT key column (the largest + 1, among the rows matching
+		// where when it is given), as text.
+		public static string GetNewNo(string table, string column, string where = null, params object[] values)
 		{
-			ArrayList rows = Select("SELECT " + column + " FROM " + table);
+			ArrayList rows = Select("SELECT " + column + " FROM " + table + (where == null ? "" : " WHERE " + where), values);
 			long max = 0;
 			if (rows != null)
 			{
