@@ -99,8 +99,13 @@ namespace VMTerminal
 
 		ArrayList BufList = new ArrayList();
 
-		public VMEmulator()
+		// The window that shows this console: what the connection raises on its own thread is
+		// handed on, in order, to the window's thread, the only one that may touch its controls.
+		Control Owner;
+
+		public VMEmulator(Control owner)
 		{
+			Owner		 = owner;
 			LoginConsole = new VMLoginEmulator();
 			Console		 = new Garmeto.Client.SSH();
 			Console.TerminalType = "vt100";
@@ -564,6 +569,11 @@ namespace VMTerminal
 
 		private	void Console_ConnectedEvent(object Sender, Garmeto.Client.SSH.ConnectedArgs Args)
 		{
+			if (Owner.InvokeRequired)
+			{
+				Owner.BeginInvoke(new Garmeto.Client.SSH.ConnectedDelegate(Console_ConnectedEvent), Sender, Args);
+				return;
+			}
 			if (Args.Error != null)
 			{
 				if ((Console.Protocol == Garmeto.Client.SSH.SupportedProtocols.SSHAuto) || (Console.Protocol == Garmeto.Client.SSH.SupportedProtocols.SSH1) || (Console.Protocol == Garmeto.Client.SSH.SupportedProtocols.SSH2))
@@ -618,6 +628,11 @@ namespace VMTerminal
 
 		private void Console_DisconnectedEvent(object Sender, EventArgs Args)
 		{
+			if (Owner.InvokeRequired)
+			{
+				Owner.BeginInvoke(new Garmeto.Client.SSH.DisconnectedDelegate(Console_DisconnectedEvent), Sender, Args);
+				return;
+			}
 			bThread = false;
 			ExecDisconnect();
 		}
@@ -627,10 +642,18 @@ namespace VMTerminal
 		private	void Console_DataReceivedEvent(object Sender, Garmeto.Client.SSH.DataReceivedArgs Args)
 		{
 			try{
-			// ReceiveData is read from the connection object, not from Args. NUL bytes are skipped
-			// before parsing.
-			byte[] data = Console.ReceiveData();
+			// ReceiveData is read from the connection object, not from Args, on the connection's
+			// thread; the window's thread parses it.
+			Owner.BeginInvoke(new Action<byte[]>(Console_DataReceived), Console.ReceiveData());
+			} catch (Exception err) {
+				System.Console.WriteLine(err.StackTrace);
+			}
+		}
 
+		private	void Console_DataReceived(byte[] data)
+		{
+			try{
+			// NUL bytes are skipped before parsing.
 			if(DEBUG)
 			{
 					string rec_data = VMCommand.GetString(data);

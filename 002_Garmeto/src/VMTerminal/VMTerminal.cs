@@ -40,7 +40,7 @@ namespace VMTerminal { //Start VMTerminal class
 		internal int[][]  Style = new int[MAX_ROW][];
 
 		public VMTerm(){ // Start VMTerm Constructor
-			Emul = new VMEmulator();			
+			Emul = new VMEmulator(this);			
 			Emul.ReceiveData += new ReceiveDataEventHandler(Emul_ReceiveData);
 			Emul.ReceiveEnd += new ReceiveEndEventHandler(Emul_ReceiveEnd);
 			Emul.MoveCursor += new MoveCursorEventHandler(Emul_MoveCursor);

@@ -468,6 +468,11 @@ namespace Garmeto.Console
         /// </summary>
         private void ConnectedEvent(object Sender, Garmeto.Client.SSH.ConnectedArgs Args)
         {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Garmeto.Client.SSH.ConnectedDelegate(ConnectedEvent), Sender, Args);
+                return;
+            }
             if (m_Terminal.Connected(Args.Error == null ? true : false))
                 return;
 
@@ -480,8 +485,24 @@ namespace Garmeto.Console
         /// </summary>
         private void DisconnectedEvent(object Sender, EventArgs Args)
         {
+            if (InvokeRequired)
+            {
+                BeginInvoke(new Garmeto.Client.SSH.DisconnectedDelegate(DisconnectedEvent), Sender, Args);
+                return;
+            }
             if (!m_bClosed)
                 Close();
+        }
+        /// <summary>
+        /// Takes the received bytes on the client's thread and hands them, in the order they came,
+        /// to the window's own thread, which alone may draw.
+        /// </summary>
+        private void DataReceivedEvent(object Sender, Garmeto.Client.SSH.DataReceivedArgs Args)
+        {
+            // Get the data
+            byte[] vbyData = m_SSH.ReceiveData();
+
+            BeginInvoke(new Action<byte[]>(DataReceived), vbyData);
         }
         /// <summary>
         /// Processes one batch of received bytes between ReceiveStart and ReceiveEnd. Each byte is
@@ -489,11 +510,8 @@ namespace Garmeto.Console
         /// belonged to a control sequence and any finished command runs, otherwise the byte is
         /// stored as text.
         /// </summary>
-        private void DataReceivedEvent(object Sender, Garmeto.Client.SSH.DataReceivedArgs Args)
+        private void DataReceived(byte[] vbyData)
         {
-            // Get the data
-            byte[] vbyData = m_SSH.ReceiveData();
-
             try
             {
                 m_ControlCommand.ReceiveStart();
@@ -1374,7 +1392,7 @@ namespace Garmeto.Console
         }
         /// <summary>
         /// Clamps the scrollback length to 200..9999 (50 becomes 200, 20000 becomes 9999), hands it
-        /// to the data store and runs the same end-of-batch step as DataReceivedEvent. Returns the
+        /// to the data store and runs the same end-of-batch step as DataReceived. Returns the
         /// value actually used.
         /// </summary>
         public int ChangeSaveLines(int nLines)
