@@ -81,7 +81,7 @@ namespace CMControl
 			VMTerminal.VMTerm.FONT_NAME = Font_Name;
 			VMTerminal.VMTerm.FONT_SIZE = GetFontSize();
 
-			// No icon name: the VTS icon and a fixed width of 80 columns, as a serial console has.
+			// No icon name: the default icon and a fixed width of 80 columns, as a serial console has.
 			VMTerminal.VMTerminal term = new VMTerminal.VMTerminal();
 			term.Init(e.Host, e.Port, protocol, e.Title, null);
 			term.TmpFg.Color = NormalFGC.Color;
@@ -280,7 +280,11 @@ namespace CMControl
 		{
 			foreach (Form term in GetTerminals())
 			{
+				if (term.WindowState != FormWindowState.Minimized) continue;
+				// Under Mono a window the window manager iconified is mapped again only by a new Show.
+				term.Hide();
 				term.WindowState = FormWindowState.Normal;
+				term.Show();
 			}
 		}
 	}
