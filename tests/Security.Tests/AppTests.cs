@@ -185,6 +185,7 @@ namespace Security.Tests
 			((RadioButton)Get(dlg, "ChkImport")).Checked = true;
 			SetText(dlg, "TxtPath", export);
 			Assert.Equal(2, AnswerOk(() => Call(dlg, "BtnImport_Click", dlg, EventArgs.Empty)));
+			Assert.Equal(DialogResult.OK, dlg.DialogResult);	// the main form then closes
 
 			Assert.Equal("changed1", CMSystem.GetInstance().GetSystemPassword());
 			Assert.Empty(CMConnection.Select("SELECT DEVICE_NO FROM VTS_DEVICE"));

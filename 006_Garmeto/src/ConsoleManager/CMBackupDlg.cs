@@ -237,7 +237,7 @@ namespace ConsoleManager
                     this.BtnClose.Enabled = true;
                     if (MessageBox.Show("Import 작업이 완료되었습니다.\n확인을 누르시면 VTS Manager가 자동종료됩니다.", "VTS Manager", MessageBoxButtons.OK, MessageBoxIcon.Asterisk) == DialogResult.OK)
                     {
-                        ((ConsoleManager)base.Owner).ReConnection();
+                        base.DialogResult = DialogResult.OK;
                     }
                 }
             }

@@ -795,7 +795,9 @@ namespace ConsoleManager
             DeviceView.SaveDeviceInfo();
 
             CMBackupDlg dlg = new CMBackupDlg();
-            dlg.ShowDialog(this);
+            // An import ends with OK: the program then closes, as the dialog's message says.
+            if (dlg.ShowDialog(this) == DialogResult.OK)
+                ReConnection();
         }
 
         private void Mnu_FileChangePasswd_Click(object sender, System.EventArgs e)
