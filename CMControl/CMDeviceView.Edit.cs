@@ -65,7 +65,7 @@ namespace CMControl
 		internal static bool Confirm(Control view, string question)
 		{
 			if (DialogAnswer != null) return (DialogAnswer(question) == DialogResult.Yes);
-			return (MessageBox.Show(view.FindForm(), question, "VTS Manager", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes);
+			return (MessageBox.Show(view.FindForm(), question, CMMessage.Message.PROGRAM_NAME, MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes);
 		}
 
 		#endregion
@@ -290,9 +290,10 @@ namespace CMControl
 		#region Device Check
 
 		// Device check (SYSTEM_CHECK_DEVICE, every SYSTEM_CHECK_INTERVAL ms): started when the
-		// tree is loaded, stopped when it is cleared. Each REAL_DEV is tried with a TCP connect to
-		// DEVICE_IP:DEVICE_CHECK_PORT; a device that did not answer is shown in red.
-		private void StartDeviceCheck()
+		// tree is loaded or the preferences are saved, stopped when it is cleared. Each REAL_DEV is
+		// tried with a TCP connect to DEVICE_IP:DEVICE_CHECK_PORT; a device that did not answer is
+		// shown in red.
+		internal void StartDeviceCheck()
 		{
 			StopDeviceCheck();
 			if (!CMSystem.SYSTEM_CHECK_DEVICE) return;

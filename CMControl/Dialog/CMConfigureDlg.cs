@@ -430,6 +430,7 @@ namespace CMControl.Dialog
 			}
 
 			SaveSettings();
+			deviceView.StartDeviceCheck();
 			deviceView.RaiseSaveRegistry();
 			deviceView.RaiseTermColorChange();
 
