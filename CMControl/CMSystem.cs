@@ -1,5 +1,5 @@
 /*
- * Program-wide settings of VTS Manager. The main form fills the statics from the registry
+ * Program-wide settings. The main form fills the statics from the registry
  * (InitRegistry) and writes them back (DestoryRegistry); the helpers split and join the
  * registry strings. The system (login) password lives in the data file, table VTS_SYSTEM.
  */

@@ -18,7 +18,7 @@ namespace CMControl.Dialog
 
 		public CMManagerLogDlg()
 		{
-			this.Text = "VTS Manager Log";
+			this.Text = CMMessage.Message.PROGRAM_NAME + " Log";
 			this.ClientSize = new Size(640, 420);
 			this.MinimizeBox = false;
 			this.ShowInTaskbar = false;

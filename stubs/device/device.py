@@ -1,5 +1,5 @@
 #!/usr/bin/env python3
-"""Stand-in for a console server ("VTS" device) on 127.0.0.1, for tries and tests.
+"""Stand-in for a console server on 127.0.0.1, for tries and tests.
 Python 3 standard library only.
 
 Server mode (default) runs, each on its own thread:

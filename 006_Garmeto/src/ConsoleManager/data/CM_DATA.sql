@@ -1,4 +1,4 @@
--- Schema of the VTS Manager data file (data/CM_DATA.vme); the data file is made from it when
+-- Schema of the program's data file (data/CM_DATA.vme); the data file is made from it when
 -- missing. Every column is TEXT. DatabaseManager.InitTable adds the table CONFIG_INFO and the
 -- VTS_PORT columns PORT_LIVE_YN, PORT_LIVE_LOGIN_ID, PORT_LIVE_LOGIN_PASSWORD, PORT_LIVE_COMMAND.
 --
