@@ -280,8 +280,10 @@ namespace CMControl
 		{
 			foreach (Form term in GetTerminals())
 			{
-				if (term.WindowState != FormWindowState.Minimized) continue;
-				// Under Mono a window the window manager iconified is mapped again only by a new Show.
+				// Under Mono a window the window manager iconified is mapped again only by a new Show,
+				// and where the window manager keeps no _NET_WM_STATE it still reads as Normal; a
+				// maximized window is left as it is.
+				if (term.WindowState == FormWindowState.Maximized) continue;
 				term.Hide();
 				term.WindowState = FormWindowState.Normal;
 				term.Show();
