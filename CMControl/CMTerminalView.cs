@@ -84,6 +84,8 @@ namespace CMControl
 			// No icon name: the default icon and a fixed width of 80 columns, as a serial console has.
 			VMTerminal.VMTerminal term = new VMTerminal.VMTerminal();
 			term.Init(e.Host, e.Port, protocol, e.Title, null);
+			// The window closes itself when the session ends only while someone listens to ConsoleColse.
+			term.ConsoleColse += delegate(object sender, VMTerminal.DisconnectEventArgs args) { };
 			term.TmpFg.Color = NormalFGC.Color;
 			term.TmpBg.Color = NormalBGC.Color;
 			ShowTerminal(term, rect);

@@ -122,7 +122,8 @@ namespace Security.Tests
 				Assert.True(Until(() => Row(t, 0) == "Login :"), Row(t, 0));
 				Until(() => false, 1000);	// the window's resize timer must leave the line alone
 				Assert.Equal("Login :", Row(t, 0));
-				view.ConsoleClear();
+				port.Dispose();		// the session ends: the window closes
+				Assert.True(Until(() => t.IsDisposed));
 			}
 		}
 
