@@ -114,7 +114,8 @@ class Console(socketserver.BaseRequestHandler):
 	"""One serial port's TCP session; server.port_no, server.args, server.login set by main."""
 
 	def lines(self):
-		"""Yields text lines ended by CR, LF, CR LF or CR NUL; telnet IAC sequences are dropped."""
+		"""Yields text lines ended by CR, LF, CR LF or CR NUL; telnet IAC sequences and
+		subnegotiations are dropped."""
 		line = bytearray()
 		last = 0
 		while True:
@@ -125,7 +126,11 @@ class Console(socketserver.BaseRequestHandler):
 			while i < len(data):
 				b = data[i]
 				if b == 255 and i + 1 < len(data):
-					i += 3 if 251 <= data[i + 1] <= 254 else 2
+					if data[i + 1] == 250:  # IAC SB ... IAC SE (e.g. the client's window size)
+						end = data.find(b"\xff\xf0", i)
+						i = end + 2 if end >= 0 else len(data)
+					else:
+						i += 3 if 251 <= data[i + 1] <= 254 else 2
 					continue
 				if b in (10, 0) and last == 13:
 					last = 0
