@@ -9,7 +9,7 @@ using Garmeto.Protocols;
 namespace Garmeto.Client
 {
 	[LicenseProviderAttribute(typeof(Protocols.bp))]
-	[DefaultProperty("Host")]
+	[DefaultProperty("Hostname")]
 	[DefaultEventAttribute("DataReceivedEvent")]
 	[ToolboxBitmap(typeof(System.Drawing.Bitmap))]
 	internal class SSH: Component
@@ -398,8 +398,8 @@ namespace Garmeto.Client
 				// The old regex is cleared first, so a plain prompt always replaces a previous
 				// pattern.
 				m_SSH.m_Regex = null;
-				// A null value throws here, before the null check further down is ever reached.
-				if(value.StartsWith("regex:") == true) {
+				// A null value skips this branch and is handled by the null check further down.
+				if(value != null && value.StartsWith("regex:") == true) {
 					// Text after the 6-character "regex:" prefix is compiled as the pattern and
 					// also kept as ASCII bytes for the getter.
 					m_SSH.m_Regex = new System.Text.RegularExpressions.Regex(value.Substring(6));
