@@ -15,7 +15,7 @@ namespace Garmeto.Net.Sockets
 		/// <summary>Initializes a new instance of the AsyncResult class.</summary>
 		public AsyncResult()
 		{
-			// The wait handle starts unsignalled, and nothing in this class signals it.
+			// The wait handle starts unsignalled; SetCompleted(true) signals it.
 			m_WaitHandle = new ManualResetEvent(false);
 			// A new instance reports completed until SetCompleted(false) is called.
 			m_Completed = true;
@@ -100,6 +100,10 @@ namespace Garmeto.Net.Sockets
 		internal void SetCompleted(bool State)
 		{
 			m_Completed = State;
+			if (State)
+				m_WaitHandle.Set();
+			else
+				m_WaitHandle.Reset();
 		}
 	}
 }
