@@ -96,7 +96,7 @@ namespace Garmeto.Net.Sockets {
 				}
 			} else {
 				bool   isIP     = true;
-				char[] hostchar = Hostname.ToCharArray();
+				char[] hostchar = this.Hostname.ToCharArray();
 				IPEndPoint endPoint;
 					
 				for(int i = 0; i < hostchar.Length && isIP != false; i++) {
@@ -107,10 +107,10 @@ namespace Garmeto.Net.Sockets {
 					}
 				}
 				if(isIP) {
-					endPoint = new IPEndPoint(IPAddress.Parse(Hostname),OriginalPort);
+					endPoint = new IPEndPoint(IPAddress.Parse(this.Hostname),this.Port);
 				} else {
-					IPAddress host = Dns.Resolve(OriginalHost).AddressList[0];
-					endPoint = new IPEndPoint(host, OriginalPort);
+					IPAddress host = Dns.Resolve(this.Hostname).AddressList[0];
+					endPoint = new IPEndPoint(host, this.Port);
 				}
 			
 				m_ConnectCallback = callback;
@@ -125,6 +125,7 @@ namespace Garmeto.Net.Sockets {
 				}
 				catch(Exception)
 				{
+				    throw;
 				}
 				
 			}
@@ -287,13 +288,15 @@ namespace Garmeto.Net.Sockets {
 					{
 					    string line = IncomingBuffer.GetNextLine();
 					    // Only the status line is checked. "HTTP/1.0 200" has the code at offset
-					    // 9, and the two lines read after it are skipped as headers.
+					    // 9, and the header lines after it are skipped up to the blank line.
 					    if(line.Substring(0,4).CompareTo("HTTP") == 0)
 					    {	
 						    if(line.Substring(9,3).CompareTo("200") == 0)
 						    {
-							    IncomingBuffer.GetNextLine();
-							    IncomingBuffer.GetNextLine();
+							    string header;
+							    do {
+								    header = IncomingBuffer.GetNextLine();
+							    } while(header != null && header.Trim().Length > 0);
 							    Finish(null,ar);
 						    } else {
 							    Exception e = new Exception("Invalid response received from proxy server.");
@@ -323,7 +326,7 @@ namespace Garmeto.Net.Sockets {
 						Finish(e,ar);
 						return;
 					}
-					IncomingBuffer.Clear();
+					IncomingBuffer.Consume(6);
 					Finish(null,ar);
 					break;
 					}
@@ -415,6 +418,8 @@ namespace Garmeto.Net.Sockets {
 							this.IncomingBuffer.Clear();
 							Finish(null, ar);
 						} else {
+							Exception e6 = new Exception("Proxy server selected an unsupported authentication method.");
+							Finish(e6,ar);
 							return;
 						}
 					break;
@@ -495,7 +500,7 @@ namespace Garmeto.Net.Sockets {
 						callback(pseudoResult);
 						return pseudoResult;
 					} else {
-						base.BeginReceive(buffer,offset,size,socketFlags,callback,state);
+						return base.BeginReceive(buffer,offset,size,socketFlags,callback,state);
 					}
 					break;
 				}
