@@ -74,7 +74,7 @@ namespace Garmeto.Protocols
 					encdata=null;
 					packet_length=IncomingPacket.GetInt();
 				}
-				if (packet_length<5 || packet_length>262144)
+				if (packet_length<5 || packet_length+4<blklen || packet_length>262144)
 				{
 					throw new Exception("Bad packet length");
 				}
