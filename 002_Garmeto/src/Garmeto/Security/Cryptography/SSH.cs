@@ -258,8 +258,14 @@ namespace Garmeto.Security.Cryptography
 		internal void Load(string Filename)
 		{
 			FileStream fs = new FileStream(Filename, FileMode.Open);
-			Load(fs);
-			fs.Close();
+			try
+			{
+				Load(fs);
+			}
+			finally
+			{
+				fs.Close();
+			}
 		}
 		/// <summary>
 		/// Reads the type name only to pick the class, then rewinds to 0 because FromBlob reads the
