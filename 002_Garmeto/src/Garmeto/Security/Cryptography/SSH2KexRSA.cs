@@ -200,7 +200,7 @@ namespace Garmeto.Security.Cryptography
 		}
 
 		/// <summary>
-		/// Only len bytes starting at index 0 are hashed; start is not used. Requires d and modulus
+		/// Only len bytes starting at index start are hashed. Requires d and modulus
 		/// to be loaded.
 		/// </summary>
 		internal override byte[] Sign(ref byte[] data, int start, int len)
@@ -210,7 +210,7 @@ namespace Garmeto.Security.Cryptography
 			int i, j, padded_len;
 			BigNum num = null, sig_num = null;
 
-			byte[] digest = Protocols.SSH.CalcSHA(ref data, 0, len);
+			byte[] digest = Protocols.SSH.CalcSHA(ref data, start, len);
 
 			// add padding 0x01FF..FF0<ASN1 payload><SHA1>
 			padded_len = (k.modulus.BitCount()-1) / 8;
