@@ -34,9 +34,9 @@ namespace Garmeto.Util
         }
         public Buffer(ref byte[] buffer, int len)
         {
-            // The array is sized exactly to len, so the first later append that passes alloclen
-            // goes through AppendSpace.
-            buff = new byte[len];
+            // The array holds at least alloclen bytes, so later appends below alloclen fit without
+            // going through AppendSpace.
+            buff = new byte[System.Math.Max(len, alloclen)];
             Append(ref buffer,0,len);
         }
         public void Consume(int i)
@@ -133,7 +133,7 @@ namespace Garmeto.Util
             {
                 return;
             }
-            alloclen = 32786;
+            alloclen = 32768;
             int actual_len = Length;
             // Moves unread bytes to the front with 32768 bytes of headroom, so start resets to 0.
             byte[] tmpbuff = new byte[32768 + Length];
@@ -204,14 +204,13 @@ namespace Garmeto.Util
         }
         public byte GetByte()
         {
-            // Reads before checking bounds; on an empty buffer buff[0] is returned and start moves
-            // to 1 before the throw.
-            byte rval = buff[start];
-            start++;
-            if (start > length)
+            // Checks bounds before reading, so an empty buffer throws without moving start.
+            if (start >= length)
             {
                 throw new Exception("Buffer error: start>end");
             }
+            byte rval = buff[start];
+            start++;
             CheckLen();
             return rval;
         }
@@ -283,7 +282,7 @@ namespace Garmeto.Util
             }
             // Skips leading zero bytes unless the next byte has its high bit set; for 0x80 the
             // encoding is 00 80, for 0x7F just 7F.
-            for(j=0;j<=count && charsUsed[j] == 0 && (charsUsed[j+1] & 0x80) == 0;j++);
+            for(j=0;j<count && charsUsed[j] == 0 && (charsUsed[j+1] & 0x80) == 0;j++);
 
             int length = count + 1 - j;
             PutInt(length);
