@@ -131,14 +131,16 @@ namespace VMTerminal {
 		/// 受信した文字列を取得してバッファーをクリアします。
 		/// </summary>
 		public string ShowData() {
+			lock(this) {
 			char[] buffer =  (this.List.ToString()).ToCharArray();
 			string rslt = "";
 			for (int i=0;i<buffer.Length;i++) {
-				if ((byte)buffer[i] >= 1 )
+				if (buffer[i] >= 1 )
 					rslt += buffer[i];
 			}
 			this.List = new System.Text.StringBuilder();
 			return rslt;
+			}
 		}
 
 		// サーバーからData受信の確認を行います。
@@ -149,7 +151,9 @@ namespace VMTerminal {
 			try {
 				byte[] b = this.Checker.ReceiveData();
 				string temp = Encoding.Default.GetString(b);
-				this.List.Append(temp);
+				lock(this) {
+					this.List.Append(temp);
+				}
 			} catch(Exception ) {
 			}
 		} 
@@ -221,6 +225,7 @@ namespace VMTerminal {
 							this.OffPort = ""+onStatus;
 						else if(((string)VMMessageParser.MsgList[ofStatus-1]).ToString().Trim().ToUpper().Equals("OFF"))
 							this.OffPort = ""+ofStatus;
+						this.RevTimer.Stop();
 						this.Checker.Disconnect();
 						isEnd = true;
 						return;
@@ -270,6 +275,7 @@ namespace VMTerminal {
 				}
 			}
 			}catch(Exception) {
+				this.RevTimer.Stop();
 				this.Checker.Disconnect();
 				isEnd = false;
 			}
