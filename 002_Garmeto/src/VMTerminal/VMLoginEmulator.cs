@@ -105,6 +105,7 @@ namespace VMTerminal
 		}
 
 		int Step;
+		char LastKey;
 
 		/// <summary>
 		/// 키를 설정한다.
@@ -114,6 +115,8 @@ namespace VMTerminal
 		{
 			// Each byte is mapped straight to a char, so only single-byte input is read correctly.
 			char temp_key = (char)key;
+			bool after_cr = LastKey == '\r';
+			LastKey = temp_key;
 			if(Step == 0)
 			{
 				switch(temp_key)
@@ -147,7 +150,7 @@ namespace VMTerminal
 			{
 				switch(temp_key)
 				{
-					case '\n': goto case '\r';
+					case '\n': if(after_cr) return; goto case '\r';
 					case '\r':
 					{
 						// From step 2 onward every key is ignored until Init or RetryConnection
