@@ -37,10 +37,9 @@ namespace VMTerminal
 			{
 				for(int i=0; i<status.Length ; i++)
 				{
-					// The length check guards Substring(0,8), but Trim runs after it, so a line
-					// with leading spaces can still be too short and throw; the catch then reports
-					// false for the whole message.
-					if( ( status[i].Length > 8 ) && ( status[i].Trim().Substring(0,8).Equals("Status |") == true ) )
+					// The length check runs on the trimmed line, so it guards both Substring(0,8)
+					// and the Substring(9) below.
+					if( ( status[i].Trim().Length > 8 ) && ( status[i].Trim().Substring(0,8).Equals("Status |") == true ) )
 					{
 						// Each matching line clears the list first, so when several status lines
 						// arrive only the last one's fields remain.
