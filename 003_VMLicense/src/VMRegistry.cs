@@ -151,8 +151,8 @@ namespace VMLicense
 				{
 					// 기존 목록을 지우고 새 목록을 쓴다.
 					rKey = getRegKeyFromCurrentUser("");
-					rKey.DeleteSubKeyTree(@"Recent Files");
-					rKey.Close();
+					try { rKey.DeleteSubKeyTree(@"Recent Files", false); }
+					finally { rKey.Close(); }
 
 					rKey = getRegKeyFromCurrentUser(@"Recent Files\a");
 						int i=0;
@@ -189,11 +189,11 @@ namespace VMLicense
 		{
 			try 
 			{
-				rKey = getRegKeyFromClassesRoot("."+extention);
+				rKey = Registry.ClassesRoot.CreateSubKey("."+extention);
 				rKey.SetValue("",FileType);
 				rKey.Close();
-				rKey = getRegKeyFromClassesRoot(FileType + @"\Shell\open\command");
-				rKey.SetValue("",ApplicationPath + " %1");
+				rKey = Registry.ClassesRoot.CreateSubKey(FileType + @"\Shell\open\command");
+				rKey.SetValue("","\"" + ApplicationPath + "\" \"%1\"");
 				rKey.Close();
 			}
 			catch (System.Exception e)
