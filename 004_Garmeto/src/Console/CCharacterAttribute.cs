@@ -123,7 +123,7 @@ namespace Garmeto.Console
                 return;
             }
 
-            m_byAttribute &= Convert.ToByte(~Convert.ToInt32(byAttribute));
+            m_byAttribute &= (byte)~byAttribute;
         }
 
     #endregion
