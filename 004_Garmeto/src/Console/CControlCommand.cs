@@ -389,7 +389,7 @@ namespace Garmeto.Console
                                 this.m_nMaximum - 
                                 this.m_Parent.Screen.Rows + 1)
                             {
-                                this.m_Parent.Caret.Y += this.m_nMaximum - 
+                                this.m_Parent.Caret.Y = this.m_nMaximum - 
                                     this.m_Parent.Screen.Rows + 1;
                             }
                             else if(this.m_Parent.Caret.Y + 1 > 
