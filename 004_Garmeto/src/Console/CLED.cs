@@ -72,10 +72,10 @@ namespace Garmeto.Console
 			// check if something
 			if (uLED == 0u)
 			{
-				m_uLED |= 1u;
-				m_uLED |= 2u;
-				m_uLED |= 4u;
-				m_uLED |= 8u;
+				m_uLED &= ~1u;
+				m_uLED &= ~2u;
+				m_uLED &= ~4u;
+				m_uLED &= ~8u;
 				return;
 			}
 
