@@ -180,6 +180,9 @@ namespace Garmeto.Console
 		    if(gs == null)
 				    return;
 
+		    try
+		    {
+
 		    // The background is cleared to palette entry (0,1); cells whose back colour equals it
 		    // are not filled again below.
 		    gs.Clear(m_Parent.Palette[(byte)0, (byte)1]);
@@ -415,8 +418,12 @@ namespace Garmeto.Console
 			    }
 		    }
 
+		    }
+		    finally
+		    {
 		    gs.Dispose();
 		    gs = null;
+		    }
 
                 }
             }
