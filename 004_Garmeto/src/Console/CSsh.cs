@@ -160,22 +160,28 @@ namespace Garmeto.Console
                 m_Parent.ControlCommand.ReceiveStart();
                 for (int i=0; i < Data.Length; i++)
                 {
-                    if (Data[i] != 0)
+                    try
                     {
-                        // パース要求
-                        if (m_Parent.Parser.Decode((char)Data[i]) == true)
+                        if (Data[i] != 0)
                         {
-                            //   制御文字実行
-                            m_Parent.ControlCommand.Execute(m_Parent.Parser.ContronCommand, m_Parent.Parser.CommandParameter);
-                        }
-                        else
-                        {
-                            //　文字を格納
-                            m_Parent.ControlCommand.AddChar(Data[i]);
+                            // パース要求
+                            if (m_Parent.Parser.Decode((char)Data[i]) == true)
+                            {
+                                //   制御文字実行
+                                m_Parent.ControlCommand.Execute(m_Parent.Parser.ContronCommand, m_Parent.Parser.CommandParameter);
+                            }
+                            else
+                            {
+                                //　文字を格納
+                                m_Parent.ControlCommand.AddChar(Data[i]);
 
-                            //   制御文字実行
-                            m_Parent.ControlCommand.Execute(20, new int[]{1});
+                                //   制御文字実行
+                                m_Parent.ControlCommand.Execute(20, new int[]{1});
+                            }
                         }
+                    }
+                    catch (Exception)
+                    {
                     }
                 }
 
