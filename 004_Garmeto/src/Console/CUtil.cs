@@ -30,6 +30,7 @@ namespace Garmeto.Console
                 if (s.Height > fHeightMax) fHeightMax = s.Height;
             }
 
+            TestFont.Dispose();
             return new SizeF(fWidthMax, fHeightMax);
         }
 
