@@ -634,6 +634,10 @@ namespace Garmeto.Console
 			if(nEnd == -1)
 				nEnd = m_lstLine.Count - 1;
 
+			// 行なし
+			if(nEnd == -1 && nStart == 0)
+				return true;
+
 			// 位置関係
 			if(nStart > nEnd)
 			{
@@ -952,6 +956,10 @@ namespace Garmeto.Console
 			// 終了位置
 			if(nEnd == -1)
 				nEnd = m_Page[nRow].Count - 1;
+
+			// 文字なし
+			if(nEnd == -1 && nStart == 0)
+				return true;
 
 			// 位置関係
 			if(nStart > nEnd)
