@@ -76,6 +76,10 @@ namespace Garmeto.Net.Sockets
 		internal void	SetCompleted(bool State)
 		{
 			m_Completed		= State;
+			if (State)
+				m_WaitHandle.Set();
+			else
+				m_WaitHandle.Reset();
 		}
 		// プログラム用=================
 
