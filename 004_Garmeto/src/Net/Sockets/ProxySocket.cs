@@ -95,13 +95,13 @@ namespace Garmeto.Net.Sockets
 				// First try to parse as an IP address
 				bool	isIP = true;
 				// Only digits and dots count as an IP literal; anything else, including IPv6 text,
-				// goes through DNS and takes the first address returned.
+				// goes through DNS and takes the first IPv4 address returned.
 				foreach (char c in Hostname.ToCharArray())
 					if ((c<'0' || c>'9') && c!='.') isIP = false;
 				if (isIP) {
 					m_ConnectEndPoint = new IPEndPoint(IPAddress.Parse(Hostname), OriginalPort);
 				}else {
-					IPAddress	ipaddress = Dns.GetHostEntry(OriginalHost).AddressList[0];
+					IPAddress	ipaddress = Array.Find(Dns.GetHostEntry(OriginalHost).AddressList, a => a.AddressFamily == AddressFamily.InterNetwork);
 					m_ConnectEndPoint = new IPEndPoint(ipaddress, OriginalPort);
 				}
 				break;
@@ -112,6 +112,7 @@ namespace Garmeto.Net.Sockets
 				try {
 					ret = base.BeginConnect(m_ConnectEndPoint, callback, state);
 				} catch (Exception) {
+					throw;
 				}
 			}else {
 				// With no proxy Hostname set, the target host and port themselves are used as the
@@ -135,10 +136,11 @@ namespace Garmeto.Net.Sockets
 
 				State = States.Connecting;
 				try {
-					// Exceptions from BeginConnect are swallowed here, so the method can return
+					// Exceptions from BeginConnect are reported through Finish, so the method can return
 					// null.
 					ret = base.BeginConnect(remoteep, new AsyncCallback(ConnectNotification), state);
-				} catch (Exception) {
+				} catch (Exception e) {
+					Finish(e, new AsyncResult(callback, state));
 				}
 			}
 
@@ -203,8 +205,8 @@ namespace Garmeto.Net.Sockets
 				}
 				if (Type==ProxyTypes.ProxySocks4a && State==States.Connecting) {
 					// SOCKS4a appends the hostname after the user id, each followed by a zero
-					// byte, which is why the buffer has nine fixed bytes.
-					Buffer = new byte[9+Login.Length+OriginalHost.Length];
+					// byte, which is why the buffer has ten fixed bytes.
+					Buffer = new byte[10+Login.Length+OriginalHost.Length];
 					Buffer[0] = 4; // socks version
 					Buffer[1] = 1; // type (1=connect, 2=bind)
 					Buffer[2] = (byte)(OriginalPort/256);
@@ -274,8 +276,8 @@ namespace Garmeto.Net.Sockets
 					if (strLine.Substring(0, 4).CompareTo("HTTP")==0) {
 						if (strLine.Substring(9, 3).CompareTo("200")==0) {
 							// Finish setting up connection.
-							IncomingBuffer.GetNextLine();
-							IncomingBuffer.GetNextLine();
+							while (!string.IsNullOrWhiteSpace(IncomingBuffer.GetNextLine())) {
+							}
 							Finish(null, ar);
 						}else {
 							throw new Exception("Invalid response received from proxy server.");
@@ -312,8 +314,8 @@ namespace Garmeto.Net.Sockets
 							Finish(new Exception("Proxy server has closed the connection."), ar);
 							return;
 						}
-						// Methods other than 0 and 2 leave Buffer null, so nothing more is sent or
-						// received and the connect never completes.
+						// Methods other than 0 and 2 are not handled and end the connect with an
+						// error.
 						if (nRecv==0) {
 							// no authentication required
 							Buffer = new byte[7+OriginalHost.Length];
@@ -338,6 +340,9 @@ namespace Garmeto.Net.Sockets
 							Buffer[2+Login.Length] = (byte)Password.Length; // Password
 							System.Text.Encoding.ASCII.GetBytes(this.Password, 0, this.Password.Length, Buffer, 3+Login.Length);
 							State = States.SendingAuth;
+						}else {
+							Finish(new Exception("Proxy server selected an unsupported authentication method."), ar);
+							return;
 						}
 					}
 					else if (State==States.SendingAuth) {
@@ -427,8 +432,7 @@ namespace Garmeto.Net.Sockets
 					callback(ar);
 					return ar;
 				}
-				base.BeginReceive(buffer, offset, size, socketFlags, callback, state);
-				break;
+				return base.BeginReceive(buffer, offset, size, socketFlags, callback, state);
 			default:
 				// The error is also stored, so later EndConnect and EndReceive calls throw it
 				// again.
