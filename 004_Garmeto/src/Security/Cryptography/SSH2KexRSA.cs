@@ -106,7 +106,7 @@ namespace Garmeto.Security.Cryptography
 				return false;
 			s.ModPow(Key.exponent, Key.modulus);
 
-			int nBytes = Key.modulus.BitCount() / 8;
+			int nBytes = (Key.modulus.BitCount() + 7) / 8;
 			if (s.ByteAt(nBytes - 1) != 0)
 				ZP = false;
 			if (s.ByteAt(nBytes - 2) != 1)
@@ -137,7 +137,7 @@ namespace Garmeto.Security.Cryptography
 			int i, j, nBytes;
 			BigNum s = null, m = null;
 
-			byte[] received = SSH.CalcSHA(ref data, 0, len);
+			byte[] received = SSH.CalcSHA(ref data, start, len);
 			nBytes = (priv.modulus.BitCount() - 1) / 8;
 			ret = new byte[nBytes];
 			ret[0] = 0x01;
