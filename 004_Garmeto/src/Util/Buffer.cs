@@ -45,6 +45,7 @@ namespace Garmeto.Util
         public Buffer(ref byte[] buffer, int len)
         {
             buff = new byte[len];
+            alloclen = len;
             Append(ref buffer, 0, len);
         }
 
@@ -218,11 +219,11 @@ namespace Garmeto.Util
         /// <returns>Data</returns>
         public byte[] Copy(int offset, int len)
         {
-            byte[] b = new byte[len];
-            if (start + offset + len > length)
+            if ((long)start + offset + len > length)
             {
                 throw new Exception("Buffer error: start>end");
             }
+            byte[] b = new byte[len];
             Array.Copy(buff, offset + start, b, 0, len);
             return b;
         }
