@@ -218,6 +218,12 @@ namespace ConsoleManager
                         }
                         catch (Exception)
                         {
+                            if (File.Exists(fullName))
+                            {
+                                this.BtnClose.Enabled = true;
+                                MessageBox.Show("기존 데이터 파일을 백업할 수 없어 Import를 중단합니다.", "VTS Manager", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
+                                return;
+                            }
                         }
                         File.Copy(this.TxtPath.Text, fullName, true);
                         CMLogManager.GetInstance().SetLog("Import Data : " + destFileName);
