@@ -504,6 +504,7 @@ namespace ConsoleManager
             }
             catch (System.Exception ex)
             {
+                MessageBox.Show(ex.Message, "VTS Manager", MessageBoxButtons.OK, MessageBoxIcon.Exclamation);
             }
         }
 
