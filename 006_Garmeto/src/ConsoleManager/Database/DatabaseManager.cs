@@ -164,6 +164,7 @@ namespace ConsoleManager.Database
                 catch (Exception e)
                 {
                     System.Console.WriteLine(e.StackTrace);
+                    throw;
                 }
                 return item;
             }
