@@ -146,6 +146,7 @@ namespace ConsoleManager.PortLive
             {
                 _aliveDateTime = DateTime.Now;
                 _status = Status.IDLE;
+                _isRetry = false;
                 _buffer.Clear();
                 _timer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
 
@@ -244,14 +245,19 @@ namespace ConsoleManager.PortLive
         private void ssh_DisconnectedEvent(object Sender, EventArgs args)
         {
             _aliveDateTime = DateTime.Now;
-            if (Status.IDLE.Equals(_status))
+            lock (_buffer)
             {
-                return;
-            }
-            else
-            {
-                Console.WriteLine("[" + _ssh.Hostname + ":" + _ssh.Port + "] Disconnect");
-                FirePortLiveCheckCompleteEvent(PortLiveStatus.FAIL);
+                if (Status.IDLE.Equals(_status))
+                {
+                    return;
+                }
+                else
+                {
+                    Console.WriteLine("[" + _ssh.Hostname + ":" + _ssh.Port + "] Disconnect");
+                    _status = Status.IDLE;
+                    _timer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
+                    FirePortLiveCheckCompleteEvent(PortLiveStatus.FAIL);
+                }
             }
         }
         /// <summary>
