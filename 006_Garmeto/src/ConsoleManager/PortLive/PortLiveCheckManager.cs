@@ -552,7 +552,7 @@ namespace ConsoleManager.PortLive
                 string fromName         = Constants.SEND_MAIL_NAME;
 
                 // Configure the mail message
-                MailMessage message = new MailMessage();
+                using (MailMessage message = new MailMessage()) {
                 // The sender name, subject and body are encoded as UTF-8 so that non-ASCII text
                 // survives transport.
                 message.From = new MailAddress(fromEMail, fromName, System.Text.Encoding.UTF8);
@@ -568,11 +568,13 @@ namespace ConsoleManager.PortLive
                 }
 
 
-                SmtpClient smtpClient   = new SmtpClient(smtp);
+                using (SmtpClient smtpClient = new SmtpClient(smtp)) {
                 smtpClient.Port         = Constants.SmtpPort;
                 smtpClient.Credentials  = new NetworkCredential(gmailId, gmailPassword);
                 smtpClient.EnableSsl    = Constants.SmtpSsl;
                 smtpClient.Send(message);
+                }
+                }
                 return true;
             }
             catch (System.Exception) {
