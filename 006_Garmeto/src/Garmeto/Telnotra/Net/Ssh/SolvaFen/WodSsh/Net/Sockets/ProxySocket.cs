@@ -115,8 +115,8 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Net.Sockets
 			if(Type == ProxyTypes.ProxyNone)
 			{
 				// A direct connect marks Connected at once and gives the caller's callback
-				// straight to the base socket. If BeginConnect throws, the error is swallowed and
-				// null is returned.
+				// straight to the base socket. If BeginConnect throws, the error is passed on to
+				// the caller.
 				State = States.Connected;
 
 				try
@@ -125,6 +125,7 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Net.Sockets
 				}
 				catch(Exception)
 				{
+					throw;
 				}
 
 				return res;
@@ -132,7 +133,7 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Net.Sockets
 
 			// check if hostname is in IP address format
 			bool	ip2 = true;
-			char[]	cc2 = Hostname.ToCharArray();
+			char[]	cc2 = this.Hostname.ToCharArray();
 			int		i2;
 
 			for(i2=0; i2<cc2.Length && ip2 != false; i2++)
@@ -145,11 +146,11 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Net.Sockets
 			IPEndPoint ep;
 
 			if(ip2)
-				ep = new IPEndPoint(IPAddress.Parse(Hostname), OriginalPort);
+				ep = new IPEndPoint(IPAddress.Parse(this.Hostname), this.Port);
 			else
 			{
-				IPAddress a = Dns.Resolve(OriginalHost).AddressList[0];
-				ep = new IPEndPoint(a, OriginalPort);
+				IPAddress a = Dns.Resolve(this.Hostname).AddressList[0];
+				ep = new IPEndPoint(a, this.Port);
 			}
 
 			// Saved so that Finish can complete the caller's connect once the handshake ends.
@@ -166,6 +167,7 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Net.Sockets
 			}
 			catch(Exception)
 			{
+				throw;
 			}
 
 			return res;
@@ -239,7 +241,7 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Net.Sockets
 						if(Type == ProxyTypes.ProxySocks4)
 							bytes = new byte[9 + Login.Length];
 						else
-							bytes = new byte[9 + Login.Length + OriginalHost.Length];
+							bytes = new byte[10 + Login.Length + OriginalHost.Length];
 
 						bytes[0] = 0x04;
 						bytes[1] = 0x01;
@@ -346,8 +348,9 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Net.Sockets
 						{
 							if(line.Substring(9,3).CompareTo("200") == 0)
 							{
-								IncomingBuffer.GetNextLine();
-								IncomingBuffer.GetNextLine();
+								line = IncomingBuffer.GetNextLine();
+								while(line != null && line.Length > 0)
+									line = IncomingBuffer.GetNextLine();
 
 								Finish(null, ar);
 							}
@@ -381,7 +384,7 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Net.Sockets
 						}
 
 						// Discards the rest of the reply so it never reaches the caller as data.
-						IncomingBuffer.Clear();
+						IncomingBuffer.Consume(6);
 						Finish(null, ar);
 						break;
 					}
@@ -433,6 +436,11 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Net.Sockets
 								State = States.SendingAuth;
 								break;
 							}
+							else
+							{
+								Finish(new Exception("Proxy server selected an unsupported authentication method."), ar);
+								return;
+							}
 						}
 
 						if(State == States.SendingAuth)
@@ -473,7 +481,10 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Net.Sockets
 								return;
 							}
 
-							IncomingBuffer.Clear();
+							IncomingBuffer.GetByte();
+							int atyp = IncomingBuffer.GetByte();
+							int addrlen = atyp == 0x01 ? 4 : (atyp == 0x04 ? 16 : IncomingBuffer.GetByte());
+							IncomingBuffer.Consume(addrlen + 2);
 
 							Finish(null, ar);
 						}
