@@ -804,7 +804,18 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 							case 247:
 							case 248:
 							case 249:
-								break;
+							case 255:
+								byte[] cmd = new byte[PlainInbuf.length - PlainInbuf.start - 2];
+								Array.Copy(PlainInbuf.buff, PlainInbuf.start, cmd, 0, index - 1);
+								Array.Copy(PlainInbuf.buff, PlainInbuf.start + index + 1, cmd, index - 1, PlainInbuf.length - (PlainInbuf.start + index + 1));
+								PlainInbuf.buff = cmd;
+								PlainInbuf.start = 0;
+								PlainInbuf.length = cmd.Length;
+								PlainInbuf.alloclen = cmd.Length;
+
+								TelnetGetSpecialCode();
+								m_TelnetSpecialCodeStep = false;
+								return;
 
 							case 251:
 							case 252:
@@ -813,9 +824,9 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 								option = PlainInbuf.buff[PlainInbuf.start + index] - 251;
 								this.TelnetProcessSpecialCode(option, ref PlainInbuf.buff, PlainInbuf.start + index, 2);
 
-								byte[] data = new byte[PlainInbuf.length - 3];
-								Array.Copy(PlainInbuf.buff, 0, data, 0, PlainInbuf.start);
-								Array.Copy(PlainInbuf.buff, PlainInbuf.start + index + 2, data, PlainInbuf.start, PlainInbuf.length - (PlainInbuf.start + index + 2));
+								byte[] data = new byte[PlainInbuf.length - PlainInbuf.start - 3];
+								Array.Copy(PlainInbuf.buff, PlainInbuf.start, data, 0, index - 1);
+								Array.Copy(PlainInbuf.buff, PlainInbuf.start + index + 2, data, index - 1, PlainInbuf.length - (PlainInbuf.start + index + 2));
 								PlainInbuf.buff = null;
 								PlainInbuf.buff = data;
 								PlainInbuf.start = 0;
@@ -1504,7 +1515,7 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 			m_Prompt = null;
 			m_Regex = null;
 			m_Blocking = false;
-			if (p[0] == (byte) 'r' && p[1] == (byte) 'e' && p[2] == (byte) 'g' && p[3] == (byte) 'e' && p[4] == (byte) 'x' && p[5] == (byte) ':')
+			if (p.Length >= 6 && p[0] == (byte) 'r' && p[1] == (byte) 'e' && p[2] == (byte) 'g' && p[3] == (byte) 'e' && p[4] == (byte) 'x' && p[5] == (byte) ':')
 			{
 				try
 				{
@@ -1905,11 +1916,10 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 
 		internal void _Disconnect(string Message, bool Force)
 		{
+			Exception pending = m_LastException;
 			if (m_LastException != null)
 			{
-				Exception e = m_LastException;
 				m_LastException = null;
-				throw e;
 			}
 			try
 			{
@@ -1923,7 +1933,15 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 							if (Message.Length > 0)
 							{
 								m_SSHPacket.Start(SSH2_MSG_DISCONNECT);
+								if (m_SSHPacket.Version == 2)
+								{
+									m_SSHPacket.OutgoingPacket.PutInt(SSH2_DISCONNECT_BY_APPLICATION);
+								}
 								m_SSHPacket.OutgoingPacket.PutString(Message);
+								if (m_SSHPacket.Version == 2)
+								{
+									m_SSHPacket.OutgoingPacket.PutString("");
+								}
 								if (m_State != ExtendedStates.Disconnected)
 								{
 									SetState(ExtendedStates.Disconnecting);
@@ -1989,6 +2007,10 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 			if (m_Done != null)
 			{
 				m_Done.Set();
+			}
+			if (pending != null)
+			{
+				throw pending;
 			}
 		}
 
@@ -2206,7 +2228,10 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 				{
 					m_Done = new AutoResetEvent(false);
 					m_LastException = null;
-					m_Done.WaitOne();
+					if (PlainInbuf.Length == 0)
+					{
+						m_Done.WaitOne();
+					}
 				}
 			}
 			byte[] returnValue = null;
@@ -2541,14 +2566,14 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 					}
 				}
 
-				for (i = 0; i < bytes; i++)
+				for (i = 0; i < oldlen; i++)
 				{
 					if (m_ExchangeBuffer.buff[i] == 13 || m_ExchangeBuffer.buff[i] == 10)
 					{
 						m_HashBuffer.PutInt(i);
 						m_HashBuffer.Append(ref m_ExchangeBuffer.buff, 0, i);
 						m_RemoteIdentification = new string(System.Text.Encoding.ASCII.GetChars(m_ExchangeBuffer.buff, 0, i));
-						i = bytes + 1;
+						i = oldlen + 1;
 					}
 				}
 			}
@@ -2640,6 +2665,7 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 				}
 				catch (Exception e)
 				{
+					m_LastException = e;
 				}
 				data = null;
 			}
@@ -2913,7 +2939,7 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 							}
 							m_SSHPacket.Start(SSH_CMSG_AUTH_PASSWORD);
 
-							byte[] pwdata = new byte[32];
+							byte[] pwdata = new byte[Math.Max(32, m_Password.Length + 1)];
 							System.Text.Encoding.ASCII.GetBytes(m_Password, 0, m_Password.Length, pwdata, 0);
 							pwdata[m_Password.Length] = (byte)0;
 							byte[] padding = new byte[32];
@@ -2926,7 +2952,7 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 								pwdata[c] = padding[c];
 							}
 
-							m_SSHPacket.OutgoingPacket.PutInt(32);
+							m_SSHPacket.OutgoingPacket.PutInt(pwdata.Length);
 							m_SSHPacket.OutgoingPacket.Append(ref pwdata);
 							m_Socket.Send(m_SSHPacket.Send());
 							break;
@@ -3231,6 +3257,21 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 				case SSH2_MSG_DISCONNECT:
 				case SSH2_MSG_CHANNEL_CLOSE:
 					m_Die = true;
+					break;
+
+				case SSH2_MSG_GLOBAL_REQUEST:
+					m_SSHPacket.IncomingPacket.GetString();
+					if (m_SSHPacket.IncomingPacket.GetByte() != 0)
+					{
+						m_SSHPacket.Start(SSH2_MSG_REQUEST_FAILURE);
+						byte[] reqfail = m_SSHPacket.Send();
+						SendPacket(ref reqfail);
+						reqfail = null;
+					}
+					break;
+
+				case SSH2_MSG_REQUEST_SUCCESS:
+				case SSH2_MSG_REQUEST_FAILURE:
 					break;
 
 				default:
@@ -4132,13 +4173,13 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 				    return (sourceoffset);
 			    }
 
-				/* move source offset over one if no progress has been made */
+				/* move source offset over one */
 			    if (sourcePosition == sourceoffset)
 			    {
 				    sourceoffset++;
 			    }
 			    else
-				    sourceoffset = sourcePosition;
+				    sourceoffset++;
 			}
 
 		    return (-1);
@@ -4336,8 +4377,8 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 			try
 			{
 				m_SSHPacket.Start(SSH_CMSG_WINDOW_SIZE);
-				m_SSHPacket.OutgoingPacket.PutInt(col);
 				m_SSHPacket.OutgoingPacket.PutInt(row);
+				m_SSHPacket.OutgoingPacket.PutInt(col);
 				m_SSHPacket.OutgoingPacket.PutInt(0);
 				m_SSHPacket.OutgoingPacket.PutInt(0);
 
