@@ -169,9 +169,10 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Security.Cryptography
         /// Computes a SHA-512 hash over count bytes of buf, starting at offset.
         /// </summary>
         internal static byte[] CalcSHA512(ref byte[] buf, int offset, int count) {
-            System.Security.Cryptography.SHA512 sha1 = 
-                new System.Security.Cryptography.SHA512Managed();
-            return sha1.ComputeHash(buf, offset, count);
+            using (System.Security.Cryptography.SHA512 sha1 = 
+                new System.Security.Cryptography.SHA512Managed()) {
+                return sha1.ComputeHash(buf, offset, count);
+            }
         }
 
         /// <summary>
@@ -187,6 +188,7 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Security.Cryptography
             // q.
             byte[] rbytes = new byte[64];
             rng.GetBytes(rbytes);
+            rng.Dispose();
             rbytes = CalcSHA512(ref rbytes, 0, rbytes.Length);
 
             /* Generate random k */
