@@ -185,7 +185,7 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Security.Cryptography {
 			BigNum input = null;
 			BigNum output = null;
 
-			byte[] hash = SSH.CalcSHA(ref data, 0, len);
+			byte[] hash = SSH.CalcSHA(ref data, start, len);
 
 			size = (key.modulus.BitCount() - 1) / 8;
 			block = new byte[size];
