@@ -36,6 +36,7 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Util
 		public Buffer(ref byte[] buffer, int len)
 		{
 			buff = new byte[len];
+			alloclen = len;
 			Append(ref buffer, 0, len);
 		}
 
@@ -251,10 +252,10 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Util
 
 		public void PutString(string s, int offset, int len)
 		{
-			// The length prefix is the character count, which matches the byte count because ASCII
-			// encoding gives one byte per character.
-			byte[] tmp = System.Text.Encoding.ASCII.GetBytes(s.ToCharArray(), offset, len);
-			PutInt(len);
+			// The length prefix is the byte count of the UTF-8 encoding, which may exceed the
+			// character count.
+			byte[] tmp = System.Text.Encoding.UTF8.GetBytes(s.ToCharArray(), offset, len);
+			PutInt(tmp.Length);
 			Append(ref tmp);
 			tmp = null;
 		}
@@ -268,7 +269,7 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Util
 				tmp[i] = (byte)(b.ByteAt(bytes-i));
 			// Drops leading zero bytes but keeps one when the next byte has its top bit set: a
 			// one-byte value 80 is written as 00 80, while 00 7F shrinks to 7F.
-			for (i=0; i<=bytes && tmp[i]==0 && (tmp[i+1]&0x80)==0; i++);
+			for (i=0; i<bytes && tmp[i]==0 && (tmp[i+1]&0x80)==0; i++);
 			int len = bytes+1-i;
 			PutInt(len);
 			Append(ref tmp, i, bytes+1-i);
