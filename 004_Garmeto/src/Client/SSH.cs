@@ -27,7 +27,7 @@ namespace Garmeto.Client
 	/// The "FingerPrint"/"FingerPrintEvent" contains and passes, in addition to the fingerprint document, the public key in both openssh and ssh2 formatting (user can display them directly in dialogbox, as needed by the application).
 	/// </para>
 	/// </remarks>
-	[DefaultProperty("Host")]
+	[DefaultProperty("Hostname")]
 	[DefaultEvent("DataReceivedEvent")]
 	[ToolboxBitmap(typeof(Bitmap))]
 	public class SSH : Component

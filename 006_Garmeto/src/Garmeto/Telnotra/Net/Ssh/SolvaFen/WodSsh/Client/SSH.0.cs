@@ -8,7 +8,7 @@ using System.Drawing;
 namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Client
 {
 
-	[DefaultProperty("Host"), DefaultEvent("DataReceivedEvent"), ToolboxBitmap(typeof(Bitmap))]
+	[DefaultProperty("Hostname"), DefaultEvent("DataReceivedEvent"), ToolboxBitmap(typeof(Bitmap))]
 	public class SSH : System.ComponentModel.Component
 	{
 		internal Protocols.SSH m_SSH;
