@@ -299,7 +299,7 @@ namespace Garmeto.Net.Sockets
 						Finish(new Exception("Proxy server rejected supplied login credentials."), ar);
 						return;
 					}
-					IncomingBuffer.Clear();
+					IncomingBuffer.Consume(6);
 					Finish(null, ar);
 					break;
 				case ProxyTypes.ProxySocks5:
@@ -372,7 +372,9 @@ namespace Garmeto.Net.Sockets
 							Finish(new Exception("Proxy server rejected supplied login credentials."), ar);
 							return;
 						}
-						IncomingBuffer.Clear();
+						IncomingBuffer.GetByte();
+						int atyp = IncomingBuffer.GetByte();
+						IncomingBuffer.Consume((atyp == 1 ? 4 : (atyp == 4 ? 16 : IncomingBuffer.GetByte())) + 2);
 						Finish(null, ar);
 					}
 					break;

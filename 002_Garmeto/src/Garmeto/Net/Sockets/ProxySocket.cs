@@ -87,12 +87,12 @@ namespace Garmeto.Net.Sockets {
 				try
 				{
 				
-				    // Exceptions are swallowed, so a failed start returns null instead of
-				    // throwing.
+				    // Exceptions are passed on to the caller.
 				    ar = base.BeginConnect(m_ConnectEndPoint,callback,state);
 				}
 				catch(Exception)
 				{
+				    throw;
 				}
 			} else {
 				bool   isIP     = true;
@@ -415,7 +415,9 @@ namespace Garmeto.Net.Sockets {
 								Finish(e4,ar);
 								return;
 							}
-							this.IncomingBuffer.Clear();
+							this.IncomingBuffer.GetByte();
+							int atyp = this.IncomingBuffer.GetByte();
+							this.IncomingBuffer.Consume((atyp == 1 ? 4 : (atyp == 4 ? 16 : this.IncomingBuffer.GetByte())) + 2);
 							Finish(null, ar);
 						} else {
 							Exception e6 = new Exception("Proxy server selected an unsupported authentication method.");

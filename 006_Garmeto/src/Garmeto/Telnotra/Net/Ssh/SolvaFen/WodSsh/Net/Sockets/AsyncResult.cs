@@ -84,6 +84,6 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Net.Sockets
 		/// Sets the completion state.
 		/// </summary>
 		/// <param name="State">True if the call has completed.</param>
-		internal void SetCompleted(bool State) { m_Completed = State; }
+		internal void SetCompleted(bool State) { m_Completed = State; if (State) m_WaitHandle.Set(); else m_WaitHandle.Reset(); }
 	}
 }

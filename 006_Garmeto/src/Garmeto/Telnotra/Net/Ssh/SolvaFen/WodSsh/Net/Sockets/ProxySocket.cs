@@ -383,7 +383,7 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Net.Sockets
 							return;
 						}
 
-						// Discards the rest of the reply so it never reaches the caller as data.
+						// Consumes the rest of the eight-byte reply; data after it stays for the caller.
 						IncomingBuffer.Consume(6);
 						Finish(null, ar);
 						break;
