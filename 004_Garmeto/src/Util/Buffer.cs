@@ -279,12 +279,12 @@ namespace Garmeto.Util
         public byte GetByte()
         {
             byte b;
-            b = buff[start];
-            start++;
-            if (start > length)
+            if (start >= length)
             {
                 throw new Exception("Buffer error: start>end");
             }
+            b = buff[start];
+            start++;
             CheckLen();
             return b;
         }
@@ -368,8 +368,8 @@ namespace Garmeto.Util
         /// <param name="len">Length</param>
         public void PutString(string s, int offset, int len)
         {
-            byte[] b = System.Text.Encoding.ASCII.GetBytes(s.ToCharArray(), offset, len);
-            PutInt(len); // Length of ascii in unicode
+            byte[] b = System.Text.Encoding.UTF8.GetBytes(s.ToCharArray(), offset, len);
+            PutInt(b.Length);
             Append(ref b);
             b = null;
         }
@@ -394,7 +394,7 @@ namespace Garmeto.Util
             }
             k = 0;
 
-            for (; k <= bytes && (buf[k] == 0 && ((buf[k + 1] & 0x80) == 0)); ++k)
+            for (; k < bytes && (buf[k] == 0 && ((buf[k + 1] & 0x80) == 0)); ++k)
                 ;
             int len = bytes + 1 - k;
             PutInt(len);

@@ -170,11 +170,11 @@ namespace Garmeto.Util
         /// </summary>
         public byte[] Copy(int offset, int len)
         {
-            byte[] rval = new byte[len];
-            if (start + offset + len > length)
+            if ((long)start + offset + len > length)
             {
                 throw new Exception("Buffer error: start>end");
             }
+            byte[] rval = new byte[len];
             System.Array.Copy(buff, offset + start, rval, 0, len);
             return rval;
         }
@@ -260,10 +260,9 @@ namespace Garmeto.Util
         }
         public void PutString(string s, int offset, int len)
         {
-            // Encodes as ASCII, and the prefix is the character count, which equals the byte count
-            // here.
-            byte[] b = System.Text.Encoding.ASCII.GetBytes(s.ToCharArray(),offset,len);
-            PutInt(len);
+            // Encodes as UTF-8, as GetString reads, and the prefix is the byte count.
+            byte[] b = System.Text.Encoding.UTF8.GetBytes(s.ToCharArray(),offset,len);
+            PutInt(b.Length);
             Append(ref b);
             b = null;
         }

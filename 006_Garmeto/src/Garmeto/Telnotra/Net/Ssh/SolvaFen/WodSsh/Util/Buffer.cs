@@ -195,9 +195,9 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Util
 
 		public byte GetByte()
 		{
-			byte b = buff[start]; start++;
-			if (start > length)
+			if (start >= length)
 				throw (new Exception ("Buffer error: start>end"));
+			byte b = buff[start]; start++;
 			CheckLen();
 			return b;
 		}
