@@ -173,7 +173,7 @@ namespace Garmeto.Security.Cryptography
 			// For a 1024-bit modulus x = 128: byte 127 must be 0, byte 126 must be 1, bytes
 			// 125..36 must be 0xFF, bytes 35..20 hold the DigestInfo, and bytes 19..0 hold the
 			// digest.
-			int x = (Key.modulus.BitCount()/8);
+			int x = ((Key.modulus.BitCount()+7)/8);
 			if(string_n.ByteAt(x - 1) != 0)
 				correct = false;
 			if(string_n.ByteAt(x - 2) != 1) 

@@ -86,7 +86,7 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 					packet_length = IncomingPacket.GetInt();
 				}
 				
-				if(packet_length < 5 || packet_length > 262144)
+				if(packet_length < 5 || packet_length + 4 < e || packet_length > 262144)
 					throw new Exception("Bad packet length");
 			}
 			

@@ -30,8 +30,14 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Security.Cryptography
 			FileStream	fs;
 
 			fs = new FileStream(Filename, FileMode.Open);
-			Load(fs);
-			fs.Close();
+			try
+			{
+				Load(fs);
+			}
+			finally
+			{
+				fs.Close();
+			}
 		}
 
 		private void Import(Buffer buffer)

@@ -144,7 +144,7 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Security.Cryptography {
 			n.ModPow(Key.exponent, Key.modulus);
 
 			bool valid = true;
-			int len = Key.modulus.BitCount()/8;
+			int len = (Key.modulus.BitCount()+7)/8;
 			int j; int i;
 
 			if(n.ByteAt(len - 1) != 0) {
