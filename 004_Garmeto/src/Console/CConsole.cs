@@ -517,22 +517,28 @@ namespace Garmeto.Console
                 m_ControlCommand.ReceiveStart();
                 for (int i = 0; i < vbyData.Length; i++)
                 {
-                    // NULL chars are skipped
-                    if (vbyData[i] == 0)
-                        continue;
-                    else if (m_Parser.Decode((char)vbyData[i]))
+                    try
                     {
-                        // Zero means Decode took the byte but no command is complete yet, so
-                        // nothing runs until the sequence ends.
-                        if (m_Parser.ContronCommand != 0)
-                            m_ControlCommand.Execute(m_Parser.ContronCommand, m_Parser.CommandParameter);
-                    }
-                    else
-                    {
-                        m_ControlCommand.AddChar(vbyData[i]);
+                        // NULL chars are skipped
+                        if (vbyData[i] == 0)
+                            continue;
+                        else if (m_Parser.Decode((char)vbyData[i]))
+                        {
+                            // Zero means Decode took the byte but no command is complete yet, so
+                            // nothing runs until the sequence ends.
+                            if (m_Parser.ContronCommand != 0)
+                                m_ControlCommand.Execute(m_Parser.ContronCommand, m_Parser.CommandParameter);
+                        }
+                        else
+                        {
+                            m_ControlCommand.AddChar(vbyData[i]);
 
-                        // try to add to the hangul only once
-                        m_ControlCommand.Execute((uint)20, new int[] { 1 });
+                            // try to add to the hangul only once
+                            m_ControlCommand.Execute((uint)20, new int[] { 1 });
+                        }
+                    }
+                    catch (Exception)
+                    {
                     }
                 }
                 // Closes the batch, then drops any selection, since the cells it marked may now
