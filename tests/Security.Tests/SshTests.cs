@@ -141,8 +141,8 @@ namespace Security.Tests
 		[Fact]
 		public void TelnetNegotiatesAndKeepsTextAroundCommands()
 		{
-			// text, IAC DO NAWS, IAC SB TSPEED SEND IAC SE, prompt: all in one write
-			byte[] greeting = Latin1.GetBytes("Welcome\r\n\u00ff\u00fd\u001f\u00ff\u00fa\u0020\u0001\u00ff\u00f0login: ");
+			// text, IAC GA, IAC DO NAWS, IAC SB TSPEED SEND IAC SE, prompt: all in one write
+			byte[] greeting = Latin1.GetBytes("Welcome\r\n\u00ff\u00f9\u00ff\u00fd\u001f\u00ff\u00fa\u0020\u0001\u00ff\u00f0login: ");
 			using (TinyServer server = new TinyServer(greeting))
 			using (Session s = new Session(SSH.SupportedProtocols.Telnet, server.Port, null, null))
 			{

@@ -961,7 +961,18 @@ namespace Garmeto.Protocols
 							case (247):
 							case (248):
 							case (249):
-								break;
+							case (255):
+								b = new byte[PlainInbuf.length - PlainInbuf.start - 2];
+								Array.Copy(PlainInbuf.buff, PlainInbuf.start, b, 0, l - 1);
+								Array.Copy(PlainInbuf.buff, PlainInbuf.start + l + 1, b, l - 1,
+								           PlainInbuf.length - (PlainInbuf.start + l + 1));
+								PlainInbuf.buff = b;
+								PlainInbuf.start = 0;
+								PlainInbuf.length = b.Length;
+								PlainInbuf.alloclen = b.Length;
+								TelnetGetSpecialCode();
+								m_TelnetSpecialCodeStep = false;
+								return;
 							    
 							case (251):
 							case (252):
@@ -1816,9 +1827,7 @@ namespace Garmeto.Protocols
 		{
 			if (m_LastException != null)
 			{
-				Exception ex = m_LastException;
 				m_LastException = null;
-				throw (ex);
 			}
             
 			try
@@ -1833,7 +1842,11 @@ namespace Garmeto.Protocols
 							if (Message.Length > 0)
 							{
 								m_SSHPacket.Start(SSH2_MSG_DISCONNECT);
+								if (m_SSHPacket.Version == 2)
+									m_SSHPacket.OutgoingPacket.PutInt(SSH2_DISCONNECT_BY_APPLICATION);
 								m_SSHPacket.OutgoingPacket.PutString(Message);
+								if (m_SSHPacket.Version == 2)
+									m_SSHPacket.OutgoingPacket.PutString("");
 								if (m_State != ExtendedStates.Disconnected)
 								{
 									SetState(ExtendedStates.Disconnecting);
@@ -2297,8 +2310,8 @@ namespace Garmeto.Protocols
 			try
 			{
 				m_SSHPacket.Start(SSH_CMSG_WINDOW_SIZE);
-				m_SSHPacket.OutgoingPacket.PutInt(col);
 				m_SSHPacket.OutgoingPacket.PutInt(row);
+				m_SSHPacket.OutgoingPacket.PutInt(col);
 				m_SSHPacket.OutgoingPacket.PutInt(0);
 				m_SSHPacket.OutgoingPacket.PutInt(0);
 				m_SSHPacket.OutgoingPacket.Append(ref m_OutBuffer.buff, m_OutBuffer.start, m_OutBuffer.length);
@@ -2466,7 +2479,8 @@ namespace Garmeto.Protocols
                         m_Done = new AutoResetEvent(false);
                         m_LastException = null;
 
-                        m_Done.WaitOne();
+                        if (PlainInbuf.Length == 0)
+                            m_Done.WaitOne();
                     }
                 }
             }
@@ -2814,14 +2828,14 @@ namespace Garmeto.Protocols
 						i = tm.Length + 1;
 					}
 				}
-				for (i = 0; i < bytes; i++)
+				for (i = 0; i < tmp; i++)
 				{
 					if (m_ExchangeBuffer.buff[i] == '\r' || m_ExchangeBuffer.buff[i] == '\n')
 					{
 						m_HashBuffer.PutInt(i);
 						m_HashBuffer.Append(ref m_ExchangeBuffer.buff, 0, i);
                         m_RemoteIdentification = new string(Encoding.ASCII.GetChars(m_ExchangeBuffer.buff, 0, i));
-						i = bytes + 1;
+						i = tmp + 1;
 					}
 				}
 			}
@@ -2919,7 +2933,7 @@ namespace Garmeto.Protocols
 				}
 				catch (Exception ex)
 				{
-					// silent
+					m_LastException = ex;
 				}
 				
 				data = null;
@@ -3213,7 +3227,7 @@ namespace Garmeto.Protocols
                             
 							m_SSHPacket.Start(SSH_CMSG_AUTH_PASSWORD);
 							byte[] MyBytes;
-							MyBytes = new byte[32];
+							MyBytes = new byte[System.Math.Max(32, m_Password.Length + 1)];
 							Encoding.ASCII.GetBytes(m_Password, 0, m_Password.Length, MyBytes, 0);
 							MyBytes[m_Password.Length] = (byte) 0;
 							Random rngPass = new Random();
@@ -3222,7 +3236,7 @@ namespace Garmeto.Protocols
                                 MyBytes[k] = (byte)rngPass.Next();
 							}
 							
-							m_SSHPacket.OutgoingPacket.PutInt(32L);
+							m_SSHPacket.OutgoingPacket.PutInt(MyBytes.Length);
 							m_SSHPacket.OutgoingPacket.Append(ref MyBytes);
 							m_Socket.Send(m_SSHPacket.Send());
 							break;
