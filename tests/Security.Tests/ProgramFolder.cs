@@ -44,7 +44,7 @@ namespace Security.Tests
 			if (File.Exists(copied)) return copied;
 			for (DirectoryInfo d = new DirectoryInfo(AppDomain.CurrentDomain.BaseDirectory); d != null; d = d.Parent)
 			{
-				string path = Path.Combine(d.FullName, "006_Garmeto", "src", "ConsoleManager", "data", "CM_DATA.sql");
+				string path = Path.Combine(d.FullName, "ConsoleManager", "src", "data", "CM_DATA.sql");
 				if (File.Exists(path)) return path;
 			}
 			throw new FileNotFoundException("CM_DATA.sql");
