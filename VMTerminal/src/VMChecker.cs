@@ -133,13 +133,13 @@ namespace VMTerminal {
 		public string ShowData() {
 			lock(this) {
 			char[] buffer =  (this.List.ToString()).ToCharArray();
-			string rslt = "";
+			string result = "";
 			for (int i=0;i<buffer.Length;i++) {
 				if (buffer[i] >= 1 )
-					rslt += buffer[i];
+					result += buffer[i];
 			}
 			this.List = new System.Text.StringBuilder();
-			return rslt;
+			return result;
 			}
 		}
 
@@ -204,7 +204,7 @@ namespace VMTerminal {
 											  object Sender,
 											  SSH.StateChangedArgs Args
 											  ) {
-			if( ((object)Args.NewState).ToString().Trim().ToUpper().Equals("CONNECTED")) {
+			if( Args.NewState.ToString().Trim().ToUpper().Equals("CONNECTED")) {
 				this.CmdIdx = 0;
 				this.SendMessage("Status 0");
 			}
@@ -215,16 +215,16 @@ namespace VMTerminal {
 			if(this.CmdIdx==0) {
 				if(VMMessageParser.ParseStatusMsg(this.ShowData())) {
 					if(this.bManager){
-						int onStatus = int.Parse(this.OnPort);
-						int ofStatus = int.Parse(this.OffPort);
-						if(((string)VMMessageParser.MsgList[onStatus-1]).ToString().Trim().ToUpper().Equals("ON"))
-							this.OnPort = ""+onStatus;
-						else if(((string)VMMessageParser.MsgList[ofStatus-1]).ToString().Trim().ToUpper().Equals("ON"))
-							this.OnPort = ""+ofStatus;
-						if(((string)VMMessageParser.MsgList[onStatus-1]).ToString().Trim().ToUpper().Equals("OFF"))
-							this.OffPort = ""+onStatus;
-						else if(((string)VMMessageParser.MsgList[ofStatus-1]).ToString().Trim().ToUpper().Equals("OFF"))
-							this.OffPort = ""+ofStatus;
+						int onPortNo = int.Parse(this.OnPort);
+						int offPortNo = int.Parse(this.OffPort);
+						if(((string)VMMessageParser.MsgList[onPortNo-1]).Trim().ToUpper().Equals("ON"))
+							this.OnPort = ""+onPortNo;
+						else if(((string)VMMessageParser.MsgList[offPortNo-1]).Trim().ToUpper().Equals("ON"))
+							this.OnPort = ""+offPortNo;
+						if(((string)VMMessageParser.MsgList[onPortNo-1]).Trim().ToUpper().Equals("OFF"))
+							this.OffPort = ""+onPortNo;
+						else if(((string)VMMessageParser.MsgList[offPortNo-1]).Trim().ToUpper().Equals("OFF"))
+							this.OffPort = ""+offPortNo;
 						this.RevTimer.Stop();
 						this.Checker.Disconnect();
 						isEnd = true;
@@ -232,7 +232,7 @@ namespace VMTerminal {
 					}else{
 						for(int i=0;i<VMMessageParser.MsgList.Count;i++) {
 							int j = i+1;
-							string temp = ((string)VMMessageParser.MsgList[i]).ToString().Trim().ToUpper();
+							string temp = ((string)VMMessageParser.MsgList[i]).Trim().ToUpper();
 							if(!this.bOff) {
 								if( (j==int.Parse(this.OffPort)) && ( temp.Equals("OFF") ) ) {
 									this.bOff = true;

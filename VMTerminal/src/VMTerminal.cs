@@ -107,7 +107,7 @@ namespace VMTerminal
 		}
 
 		
-		private DisconnectEventHandler ba;
+		private DisconnectEventHandler consoleCloseHandlers;
 
 
 		/// <summary>
@@ -120,14 +120,14 @@ namespace VMTerminal
 				// Adding and removing handlers locks on the form so that changes from other
 				// threads do not lose a handler.
 				lock(this) 
-					ba = 
-						(DisconnectEventHandler)Delegate.Combine(ba, value);
+					consoleCloseHandlers = 
+						(DisconnectEventHandler)Delegate.Combine(consoleCloseHandlers, value);
 			}
 			remove
 			{
 				lock(this) 
-					ba = 
-						(DisconnectEventHandler)Delegate.Remove(ba, value);
+					consoleCloseHandlers = 
+						(DisconnectEventHandler)Delegate.Remove(consoleCloseHandlers, value);
 			}
 		}
 		
@@ -141,7 +141,7 @@ namespace VMTerminal
 		/// </summary>
 		private void ExecConsoleCloseEx()
 		{
-			if( ba != null )
+			if( consoleCloseHandlers != null )
 			{
 				DisconnectEventArgs Args = new DisconnectEventArgs();
 			
@@ -157,7 +157,7 @@ namespace VMTerminal
 					this.Close();
 				}
 
-				ba(this, Args);
+				consoleCloseHandlers(this, Args);
 			}
 		}
 		#endregion

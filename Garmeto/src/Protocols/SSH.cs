@@ -1149,7 +1149,7 @@ namespace Garmeto.Protocols
 					{
 						TelnetSendIAC(TELOPTS.WILL, TELOPT_TERMINALSPEED);
 						byte[] a;
-						a = new byte[(byte) (17)];
+						a = new byte[17];
 						a[0] = (byte) 255;
 						a[1] = (byte) (250);
 						a[2] = TELOPT_TERMINALSPEED;
@@ -1504,7 +1504,7 @@ namespace Garmeto.Protocols
                 {
                     if (t == ses.m_Timer)
                     {
-                        MyTimerCallback1(state);
+                        TimerTick(state);
                     }
                     else
                     {
@@ -1523,7 +1523,7 @@ namespace Garmeto.Protocols
 			}
 		}
 
-		void MyTimerCallback1(object state)
+		void TimerTick(object state)
 		{
 			SSH ses = (SSH) state;
 			
@@ -4163,8 +4163,8 @@ namespace Garmeto.Protocols
 			    {
                     m_SSHPacket.OutgoingPacket.PutString("session");
                     m_SSHPacket.OutgoingPacket.PutInt(0);
-                    m_SSHPacket.OutgoingPacket.PutInt(65535);
-                    m_SSHPacket.OutgoingPacket.PutInt(32768);
+                    m_SSHPacket.OutgoingPacket.PutInt(LOCALWINDOWSIZE);
+                    m_SSHPacket.OutgoingPacket.PutInt(LOCALMAXPACKET);
 			    }
 
                 byte[] Send = m_SSHPacket.Send();

@@ -154,7 +154,7 @@ namespace Garmeto.Net.Sockets {
 			}
 			State = States.Connecting;
 			
-			byte[] aatemp = null;
+			byte[] request = null;
 			
 			switch(Type) {
 				case ProxyTypes.ProxySocks4:
@@ -163,39 +163,39 @@ namespace Garmeto.Net.Sockets {
 					if(State == States.Connecting)
 					{
 						if(Type == ProxyTypes.ProxySocks4) {
-							aatemp    = new byte[9 + Login.Length];
+							request    = new byte[9 + Login.Length];
 						}
 						else {
 							// The SOCKS4a layout is 8 header bytes, the user id and a zero byte,
 							// then the host name and a zero byte. For login "ab" and host "x.org"
 							// that is 8+2+1+5+1 = 17 = 10+2+5.
-							aatemp    = new byte[10 + Login.Length + OriginalHost.Length];
+							request    = new byte[10 + Login.Length + OriginalHost.Length];
 						}
 
 						
-						aatemp[0] = 4;
-						aatemp[1] = 1;
+						request[0] = 4;
+						request[1] = 1;
 						
 						// The port goes in network byte order: 8080 gives 31 and 144.
-						aatemp[2] = (byte) (OriginalPort/256);
-						aatemp[3] = (byte) (OriginalPort%256);
+						request[2] = (byte) (OriginalPort/256);
+						request[3] = (byte) (OriginalPort%256);
 						if(Type == ProxyTypes.ProxySocks4) {
 							// Plain SOCKS4 carries only an IPv4 address, resolved in BeginConnect,
 							// so the host name must be resolvable on this side.
 							byte[] ipaddr = m_ConnectEndPoint.Address.GetAddressBytes();
-							Array.Copy(ipaddr,0,aatemp,4,4);
+							Array.Copy(ipaddr,0,request,4,4);
 						} else {
-							aatemp[4] = 0;
-							aatemp[5] = 0;
-							aatemp[6] = 0;
-							aatemp[7] = 1;
+							request[4] = 0;
+							request[5] = 0;
+							request[6] = 0;
+							request[7] = 1;
 						}
 
 						if(Login.Length > 0) {
-							Encoding.ASCII.GetBytes(Login,0,Login.Length,aatemp,8);
+							Encoding.ASCII.GetBytes(Login,0,Login.Length,request,8);
 						}
 						if(Type == ProxyTypes.ProxySocks4a) {
-							Encoding.ASCII.GetBytes(OriginalHost,0,OriginalHost.Length,aatemp, Login.Length + 9);
+							Encoding.ASCII.GetBytes(OriginalHost,0,OriginalHost.Length,request, Login.Length + 9);
 						}
 					}
 					break;
@@ -204,14 +204,14 @@ namespace Garmeto.Net.Sockets {
 				{
 					// SOCKS5 greeting: version 5, followed by the number of offered methods and
 					// the five method codes.
-					aatemp = new byte[7];
-					aatemp[0] = 5;
-					aatemp[1] = 5;
-					aatemp[2] = 0;
-					aatemp[3] = 1;
-					aatemp[4] = 2;
-					aatemp[5] = 3;
-					aatemp[6] = 128;
+					request = new byte[7];
+					request[0] = 5;
+					request[1] = 5;
+					request[2] = 0;
+					request[3] = 1;
+					request[4] = 2;
+					request[5] = 3;
+					request[6] = 128;
 					break;
 				}
 				case ProxyTypes.ProxyWEBStandard:
@@ -228,7 +228,7 @@ namespace Garmeto.Net.Sockets {
 						Request += "\r\n";
 					}
 					Request += "\r\n";
-					aatemp = System.Text.Encoding.ASCII.GetBytes(Request);
+					request = System.Text.Encoding.ASCII.GetBytes(Request);
 					
 					break;
 				}
@@ -241,8 +241,8 @@ namespace Garmeto.Net.Sockets {
 					break;
 			}
 				
-			if(aatemp != null) {
-				BeginSend(aatemp,0,aatemp.Length,SocketFlags.None,new AsyncCallback(SendNotification),this);
+			if(request != null) {
+				BeginSend(request,0,request.Length,SocketFlags.None,new AsyncCallback(SendNotification),this);
 			}
 			// The reply read is posted right after the request send; every handshake step parses
 			// what arrives in recbuff through IncomingBuffer.
@@ -278,7 +278,7 @@ namespace Garmeto.Net.Sockets {
 			
 			IncomingBuffer.Append(ref recbuff,0,received);
 			
-			byte[] aatemp = null;
+			byte[] request = null;
 			
 			try
 			{	
@@ -350,17 +350,17 @@ namespace Garmeto.Net.Sockets {
 							// length, which limits the host to 255 characters.
 							if(received == 0)
 							{
-								aatemp = new byte[7 + this.OriginalHost.Length];
-								aatemp[0] = 5;
-								aatemp[1] = 1;
-								aatemp[2] = 0;
-								aatemp[3] = 3;
-								aatemp[4] = (byte) this.OriginalHost.Length;
+								request = new byte[7 + this.OriginalHost.Length];
+								request[0] = 5;
+								request[1] = 1;
+								request[2] = 0;
+								request[3] = 3;
+								request[4] = (byte) this.OriginalHost.Length;
 								
-								Encoding.ASCII.GetBytes(this.OriginalHost, 0, this.OriginalHost.Length, aatemp, 5);
-								aatemp[5 + this.OriginalHost.Length] = (byte) (this.OriginalPort / 0x100);
+								Encoding.ASCII.GetBytes(this.OriginalHost, 0, this.OriginalHost.Length, request, 5);
+								request[5 + this.OriginalHost.Length] = (byte) (this.OriginalPort / 0x100);
 								
-								aatemp[6 + this.OriginalHost.Length] = (byte) (this.OriginalPort % 0x100);
+								request[6 + this.OriginalHost.Length] = (byte) (this.OriginalPort % 0x100);
 								this.State = States.SendingRequest;
 								break;
 							}
@@ -368,13 +368,13 @@ namespace Garmeto.Net.Sockets {
 							// password, each prefixed by a one-byte length.
 							if(received == 2)
 							{
-								aatemp = new byte[3 + this.Login.Length + this.Password.Length];
-								aatemp[0] = 1;
+								request = new byte[3 + this.Login.Length + this.Password.Length];
+								request[0] = 1;
 
-								aatemp[1] = (byte) this.Login.Length;
-								Encoding.ASCII.GetBytes(this.Login, 0, this.Login.Length, aatemp, 2);
-								aatemp[2 + this.Login.Length] = (byte) this.Password.Length;
-								Encoding.ASCII.GetBytes(this.Password, 0, this.Password.Length, aatemp, 3 + this.Login.Length);
+								request[1] = (byte) this.Login.Length;
+								Encoding.ASCII.GetBytes(this.Login, 0, this.Login.Length, request, 2);
+								request[2 + this.Login.Length] = (byte) this.Password.Length;
+								Encoding.ASCII.GetBytes(this.Password, 0, this.Password.Length, request, 3 + this.Login.Length);
 								this.State = States.SendingAuth;
 								break;
 							}
@@ -392,17 +392,17 @@ namespace Garmeto.Net.Sockets {
 								return;
 							}
 							
-							aatemp = new byte[7 + this.OriginalHost.Length];
-							aatemp[0] = 5;
-							aatemp[1] = 1;
-							aatemp[2] = 0;
-							aatemp[3] = 3;
-							aatemp[4] = (byte) this.OriginalHost.Length;
-							Encoding.ASCII.GetBytes(this.OriginalHost, 0, this.OriginalHost.Length, aatemp, 5);
+							request = new byte[7 + this.OriginalHost.Length];
+							request[0] = 5;
+							request[1] = 1;
+							request[2] = 0;
+							request[3] = 3;
+							request[4] = (byte) this.OriginalHost.Length;
+							Encoding.ASCII.GetBytes(this.OriginalHost, 0, this.OriginalHost.Length, request, 5);
 						
-							aatemp[5 + this.OriginalHost.Length] = (byte) (this.OriginalPort / 0x100);
+							request[5 + this.OriginalHost.Length] = (byte) (this.OriginalPort / 0x100);
 						
-							aatemp[6 + this.OriginalHost.Length] = (byte) (this.OriginalPort % 0x100);
+							request[6 + this.OriginalHost.Length] = (byte) (this.OriginalPort % 0x100);
 			                this.State = States.SendingRequest;
 						} 
 						else if(this.State == States.SendingRequest)
@@ -433,9 +433,9 @@ namespace Garmeto.Net.Sockets {
 				Finish(e5,ar);
 				return;
 			}
-			if(null != aatemp) 
+			if(null != request) 
 			{
-				base.BeginSend(aatemp,0,aatemp.Length,SocketFlags.None,new AsyncCallback(SendNotification),this);
+				base.BeginSend(request,0,request.Length,SocketFlags.None,new AsyncCallback(SendNotification),this);
 				base.BeginReceive(recbuff,0,recbuff.Length,SocketFlags.None,new AsyncCallback(ReceiveNotification),this);
 			}
 				

@@ -1350,7 +1350,7 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 				{
 				    if (T == parent.m_Timer)
 				    {
-				        MyTimerCallback1(state);
+				        TimerTick(state);
 				    }
 				    else
 				    {
@@ -1368,7 +1368,7 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 			}
 		}
 
-		private void MyTimerCallback1(Object state)
+		private void TimerTick(Object state)
 		{
 			SSH parent = (SSH)state;
 			parent.m_LastTimer++;
