@@ -40,7 +40,7 @@ namespace Garmeto.Console
 				return true;
 
 			// do check
-			if ((m_uLED & (uint)uLED) != 0u)
+			if ((m_uLED & uLED) != 0u)
 				return true;
 
 			return false;

@@ -43,7 +43,7 @@ namespace Garmeto.Console
 			m_strPort     = "??";
 			// -1 marks the first prompt, so Logining shows no error message before it.
 			m_nRetry = -1;
-			m_nStep  = (int)0;
+			m_nStep  = 0;
 			m_strLogin    = "";
 			m_strPassword = "";
 		}
@@ -66,7 +66,7 @@ namespace Garmeto.Console
 				ExecUserReceived(Encoding.Default.GetBytes(strServerMessage[0]));
 			}
 			m_nRetry++;
-			m_nStep		  = (int)0;
+			m_nStep		  = 0;
 			m_strLogin    = "";
 			m_strPassword = "";
 		}
@@ -75,7 +75,7 @@ namespace Garmeto.Console
 			char c = (char)key;
 			// Step 0 reads the login name and step 1 the password; step 2 ignores all further
 			// keys.
-			if(Step == (int)0){		// Input loginname
+			if(Step == 0){		// Input loginname
 				switch(c){
 					case '\n':
 					case '\r':
@@ -91,7 +91,7 @@ namespace Garmeto.Console
 				switch(c){
 					case '\n':
 					case '\r':
-						m_nStep = (int)1;
+						m_nStep = 1;
 						ExecUserReceived(Encoding.Default.GetBytes(NL));
 						ExecUserReceived(Encoding.Default.GetBytes(strServerMessage[1]));
 						break;
@@ -106,7 +106,7 @@ namespace Garmeto.Console
 						}
 						break;
 				}
-			}else if(Step == (int)1){	// Input password
+			}else if(Step == 1){	// Input password
 				switch(c){
 					case '\n':
 					case '\r':
@@ -122,7 +122,7 @@ namespace Garmeto.Console
 				switch(c){
 					case '\n':
 					case '\r':
-						m_nStep = (int)2;
+						m_nStep = 2;
 						ExecUserReceived(Encoding.Default.GetBytes(NL));
 						// LoginConnectEvent is raised only after the password is finished, so
 						// handlers can read Login and Password.

@@ -185,7 +185,7 @@ namespace Garmeto.Console
 
 		    // The background is cleared to palette entry (0,1); cells whose back colour equals it
 		    // are not filled again below.
-		    gs.Clear(m_Parent.Palette[(byte)0, (byte)1]);
+		    gs.Clear(m_Parent.Palette[0, 1]);
 
 		    for(int i=m_Parent.ScrollBar.Value;i<m_Parent.ScrollBar.Value+m_nRows;i++)
 		    {
@@ -304,7 +304,7 @@ namespace Garmeto.Console
 				    }
 
 				    // The fill is skipped when the back colour matches the cleared background.
-				    if(!m_Parent.Palette[(byte)0, (byte)1].Equals(m_Parent.Palette[(byte)0, bb]))
+				    if(!m_Parent.Palette[0, 1].Equals(m_Parent.Palette[0, bb]))
 				    {
 					    gs.FillRectangle(m_Parent.Palette.GetBrush((byte)0, bb), rc);
 				    }

@@ -432,7 +432,7 @@ namespace VMTerminal { //Start VMTerminal class
 		private void EarseEndOfLine() {
 			try{
 				for(int i = this.CursorCol;i<this.Page[this.ROW].Length;i++){
-					this.Page[this.ROW][i] = (char)' ';
+					this.Page[this.ROW][i] = ' ';
 					this.Style[this.ROW][i] = 0;
 				}
 				AddRow(ROW);
@@ -443,7 +443,7 @@ namespace VMTerminal { //Start VMTerminal class
 		
 		private void EarseBeginOfLine() {
 			for(int i=0;i<CursorCol;i++) {
-				this.Page[this.ROW][i] = (char)' ';
+				this.Page[this.ROW][i] = ' ';
 				this.Style[this.ROW][i] = 0;
 			}
 			AddRow(ROW);

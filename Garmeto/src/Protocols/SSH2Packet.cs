@@ -217,12 +217,12 @@ namespace Garmeto.Protocols
 		{
 			Buffer inbuffer=new Buffer(ref data);
 			inbuffer.Consume(16);
-			string remoteguess="," + (string) inbuffer.GetString() + ",";
+			string remoteguess="," + inbuffer.GetString() + ",";
 			if (remoteguess.IndexOf(",diffie-hellman-group1-sha1,")==-1)
 			{
 				throw new Exception("Could not negotiate diffie-hellman-group1-sha1.");
 			}
-			remoteguess="," + (string) inbuffer.GetString() + ",";			
+			remoteguess="," + inbuffer.GetString() + ",";			
 			if (remoteguess.IndexOf(",ssh-rsa,")!=-1)
 			{
 				m_KEX=new SSH2KexRSA();
@@ -235,7 +235,7 @@ namespace Garmeto.Protocols
 			{
 				throw new Exception("Could not negotiate key exchange algorithm.");
 			}
-			remoteguess="," + (string) inbuffer.GetString() + ",";
+			remoteguess="," + inbuffer.GetString() + ",";
 			if (remoteguess.IndexOf(",aes128-cbc,")!=-1 && (EncryptionMethod==SSH.EncryptionMethods.Aes || EncryptionMethod==SSH.EncryptionMethods.Aes128 || EncryptionMethod==SSH.EncryptionMethods.Unknown))
 			{		
 				m_newCScipher=new CipherAes128();						
@@ -290,7 +290,7 @@ namespace Garmeto.Protocols
 			{
 				throw new Exception("Could not negotiate encryption algorithm");
 			}
-			remoteguess="," + (string) inbuffer.GetString() + ",";
+			remoteguess="," + inbuffer.GetString() + ",";
 			if (remoteguess.IndexOf(",aes128-cbc,")!=-1 && (EncryptionMethod==SSH.EncryptionMethods.Aes128 || EncryptionMethod==SSH.EncryptionMethods.Aes || EncryptionMethod==SSH.EncryptionMethods.Unknown))
 			{		
 				m_newSCcipher=new CipherAes128();						
@@ -345,7 +345,7 @@ namespace Garmeto.Protocols
 			{
 				throw new Exception("Could not negotiate encryption algorithm");
 			}
-			remoteguess="," + (string) inbuffer.GetString() + ",";
+			remoteguess="," + inbuffer.GetString() + ",";
 			if (remoteguess.IndexOf(",hmac-sha1,")!=-1)
 			{
 				m_newCSmac=new MacSHA1();
@@ -360,7 +360,7 @@ namespace Garmeto.Protocols
 			{
 				throw new Exception("Could not negotiate mac algorithm");
 			}
-			remoteguess="," + (string) inbuffer.GetString() + ",";
+			remoteguess="," + inbuffer.GetString() + ",";
 			if (remoteguess.IndexOf(",hmac-sha1,")!=-1)
 			{
 				m_newSCmac=new MacSHA1();
