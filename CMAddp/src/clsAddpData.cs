@@ -710,8 +710,8 @@ namespace CMAddp
         /// <param name="data"></param>
 		private void ExecConf( byte[] data )
 		{
-			PAYLOAD_FORMAT _pf = GetFormat( data );
-			PayloadList.Add( _pf );
+			PAYLOAD_FORMAT payload = GetFormat( data );
+			PayloadList.Add( payload );
 		}
 
 		#endregion

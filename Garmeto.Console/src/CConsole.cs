@@ -865,11 +865,11 @@ namespace Garmeto.Console
                 return;
 
             // Each wheel notch scrolls half a screen, at least one line.
-            int nEtc = (m_Screen.Rows / 2) < 1 ? 1 : (m_Screen.Rows / 2);
+            int linesPerNotch = (m_Screen.Rows / 2) < 1 ? 1 : (m_Screen.Rows / 2);
             // A notch is 120 delta units, and a positive delta (wheel up) moves towards older
             // lines. With 24 rows and Value 100, one notch up gives 100 - 12 = 88. A delta under
             // 120, as some touchpads send, divides to zero and does not scroll.
-            int value = m_ScrollBar.Value + ((e.Delta / 120) * -nEtc);
+            int value = m_ScrollBar.Value + ((e.Delta / 120) * -linesPerNotch);
             // Clamps to the range 0 to Maximum - Rows + 1: with Maximum 223 and 24 rows the
             // highest value is 200.
             if (value < 0)

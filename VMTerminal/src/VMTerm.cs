@@ -308,11 +308,11 @@ namespace VMTerminal { //Start VMTerminal class
 					if (ScrollTop > 0 || ScrollBottom < ScreenRow-1) {						
 						if (ScrollBottom == CursorRow) {
 							// Scroll Region ON
-							int tsr = TOP_ROW+ScrollTop;
-							int tbr = TOP_ROW+ScrollBottom;
+							int scrollTopRow = TOP_ROW+ScrollTop;
+							int scrollBottomRow = TOP_ROW+ScrollBottom;
 							char[][] tPage  = Page;
 							int[][]  tStyle = Style;
-							for(int i=tsr;i<tbr;i++){										
+							for(int i=scrollTopRow;i<scrollBottomRow;i++){										
 								Page[i]  = tPage[i+1];
 								Style[i] = tStyle[i+1];
 								AddRow(i);
@@ -338,11 +338,11 @@ namespace VMTerminal { //Start VMTerminal class
 							if (ScrollTop == 0)
 								TOP_ROW++;
 							else {
-								int tsr = TOP_ROW+ScrollTop;
-								int tbr = TOP_ROW+ScrollBottom;
+								int scrollTopRow = TOP_ROW+ScrollTop;
+								int scrollBottomRow = TOP_ROW+ScrollBottom;
 								char[][] tPage  = Page;
 								int[][]  tStyle = Style;
-								for(int i=tsr;i<tbr;i++){										
+								for(int i=scrollTopRow;i<scrollBottomRow;i++){										
 									Page[i]  = tPage[i+1];
 									Style[i] = tStyle[i+1];
 									AddRow(i);

@@ -321,13 +321,13 @@ namespace ConsoleManager.PortLive
                                     // "[yyyyMMdd HHmm]pr.html". FileMode.Create overwrites an
                                     // earlier report from the same minute.
                                     string reportName = "[{DATETIME}]pr.html".Replace("{DATETIME}", _checkStartDateTime.ToString("yyyyMMdd HHmm"));
-                                    using (FileStream pingReportfs = new FileStream(reportPath.ToString()+"/"+reportName, FileMode.Create, FileAccess.Write, FileShare.Read)) {
+                                    using (FileStream reportFile = new FileStream(reportPath.ToString()+"/"+reportName, FileMode.Create, FileAccess.Write, FileShare.Read)) {
                                         // The saved copy drops the notification-only footer line,
                                         // which only makes sense in the e-mail. Encoding.Default
                                         // writes the text in the system's ANSI code page.
                                         portLiveReport      = portLiveReport.Replace("※ This message is a notification-only email.", "");
                                         Byte[] info         = System.Text.Encoding.Default.GetBytes(portLiveReport);
-                                        pingReportfs.Write(info, 0, info.Length);
+                                        reportFile.Write(info, 0, info.Length);
                                     }
                                     FireNotifyLogEvent("[Port Live Check] Completed.");
                                 }

@@ -1703,7 +1703,7 @@ namespace Garmeto.Protocols
 			m_LastTimer = 0;
 			String s = "";
 			bool found = false;
-			Exception tmpe = null;
+			Exception waitError = null;
 			
 			bool status = true;
 			m_LastException = null;
@@ -1770,7 +1770,7 @@ namespace Garmeto.Protocols
 			catch (Exception ex1)
 			{
 				m_LastException = ex1;
-				tmpe = ex1;
+				waitError = ex1;
 			}
 			
 			m_LastTimer = 0;
@@ -1781,9 +1781,9 @@ namespace Garmeto.Protocols
 			m_Blocking = true;
 			m_WaitforDone = null;
             
-			if (tmpe != null)
+			if (waitError != null)
 			{
-				throw (tmpe);
+				throw (waitError);
 			}
 			return s;
 		}
@@ -2786,8 +2786,8 @@ namespace Garmeto.Protocols
 					throw (m_LastException);
 			}
             
-			String ssm;
-			ssm = "SSH-";
+			String clientVersion;
+			clientVersion = "SSH-";
 			if (m_SSHPacket == null)
 			{
 				m_SSHPacket = new SSHPacket();
@@ -2795,7 +2795,7 @@ namespace Garmeto.Protocols
             
 			if (m_Protocol == SupportedProtocols.SSH1)
 			{
-				ssm += "1.5";
+				clientVersion += "1.5";
 				SSHPacket B;
 				B = m_SSHPacket;
 				m_SSHPacket = new SSH1Packet();
@@ -2803,29 +2803,29 @@ namespace Garmeto.Protocols
 			}
 			else
 			{
-				ssm += "2.0";
+				clientVersion += "2.0";
 				SSHPacket B;
 				B = m_SSHPacket;
 				m_SSHPacket = new SSH2Packet();
 				m_SSHPacket.EncryptionMethod = B.EncryptionMethod;
 			}
 			
-			ssm += "-Garmeto.Net\r\n";
+			clientVersion += "-Garmeto.Net\r\n";
             
-			DumpDebug("ExchangeIdentification:sent " + ssm + " \r\n");
+			DumpDebug("ExchangeIdentification:sent " + clientVersion + " \r\n");
 
 			if (m_Protocol == SupportedProtocols.SSH2)
 			{
 				m_HashBuffer.Clear();
-				byte[] tm;
-				tm = Encoding.UTF8.GetBytes(ssm);
-				for (i = 0; i < tm.Length; i++)
+				byte[] versionBytes;
+				versionBytes = Encoding.UTF8.GetBytes(clientVersion);
+				for (i = 0; i < versionBytes.Length; i++)
 				{
-					if (tm[i] == '\r' || tm[i] == '\n')
+					if (versionBytes[i] == '\r' || versionBytes[i] == '\n')
 					{
 						m_HashBuffer.PutInt(i);
-						m_HashBuffer.Append(ref tm, 0, i);
-						i = tm.Length + 1;
+						m_HashBuffer.Append(ref versionBytes, 0, i);
+						i = versionBytes.Length + 1;
 					}
 				}
 				for (i = 0; i < tmp; i++)
@@ -2885,7 +2885,7 @@ namespace Garmeto.Protocols
             catch { 
             }
             
-            byte[] ss = System.Text.Encoding.ASCII.GetBytes(ssm);
+            byte[] ss = System.Text.Encoding.ASCII.GetBytes(clientVersion);
 			m_Socket.Send(ss);
 
 			DumpDebug("ExchangeIdentification:end\r\n");
@@ -3379,8 +3379,8 @@ namespace Garmeto.Protocols
 						byte[] b;
 						b = m_SSHPacket.IncomingPacket.GetBytes(reason);
 						
-						string reas = "Server disconnect: " + new string(Encoding.ASCII.GetChars(b, 0, reason));
-                        m_LastException = new Garmeto.Exceptions.SSH.ProtocolException(reas);
+						string reasonText = "Server disconnect: " + new string(Encoding.ASCII.GetChars(b, 0, reason));
+                        m_LastException = new Garmeto.Exceptions.SSH.ProtocolException(reasonText);
 						if (m_Done != null)
 						{
 							m_Done.Set();
@@ -3774,10 +3774,10 @@ namespace Garmeto.Protocols
 			m_HashBufferCopy.PutBignum(m_e);// e
 			m_HashBufferCopy.PutBignum(F);// f
 			m_HashBufferCopy.PutBignum(m_K);// k
-            byte[] temph = this.CalcSHA(m_HashBufferCopy);
+            byte[] exchangeHash = this.CalcSHA(m_HashBufferCopy);
 
 			if (m_SessionID == null)
-				m_SessionID = temph;
+				m_SessionID = exchangeHash;
             
 			if (((SSH2Packet) m_SSHPacket).m_KEX == null)
 			{
@@ -3803,7 +3803,7 @@ namespace Garmeto.Protocols
                 if (!kex.FromSSHBlob(ref b1))
 				    throw new Garmeto.Exceptions.SSH.ProtocolException("Server signature invalid.");
 
-				if (!kex.Verify(ref temph, ref signature))
+				if (!kex.Verify(ref exchangeHash, ref signature))
 					throw new Garmeto.Exceptions.SSH.ProtocolException("Server signature does not match.");
 
 			}
@@ -3814,7 +3814,7 @@ namespace Garmeto.Protocols
 
 			// derive cipher keys, IVs and MAC keys
 			SSH2Packet m = (SSH2Packet) m_SSHPacket;
-			byte[] Key = DeriveKey(ref temph, ref m_SessionID, 'C');
+			byte[] Key = DeriveKey(ref exchangeHash, ref m_SessionID, 'C');
 			if (m.m_newCScipher.KeyLen > Key.Length)
 			{
 				// derived key too short
@@ -3826,11 +3826,11 @@ namespace Garmeto.Protocols
 				throw (m_LastException);
 			}
 			
-			byte[] tk;
-			tk = new byte[m.m_newCScipher.KeyLen];
-			Array.Copy(Key, 0, tk, 0, tk.Length);
-			m.m_newCScipher.SetKey(tk);
-			Key = DeriveKey(ref temph, ref m_SessionID, 'D');
+			byte[] keyMaterial;
+			keyMaterial = new byte[m.m_newCScipher.KeyLen];
+			Array.Copy(Key, 0, keyMaterial, 0, keyMaterial.Length);
+			m.m_newCScipher.SetKey(keyMaterial);
+			Key = DeriveKey(ref exchangeHash, ref m_SessionID, 'D');
 			if (m.m_newSCcipher.KeyLen > Key.Length)
 			{
 				// derived key too short
@@ -3842,10 +3842,10 @@ namespace Garmeto.Protocols
 				throw (m_LastException);
 			}
 			
-			tk = new byte[m.m_newSCcipher.KeyLen];
-			Array.Copy(Key, 0, tk, 0, tk.Length);
-			m.m_newSCcipher.SetKey(tk);
-			Key = DeriveKey(ref temph, ref m_SessionID, 'A');
+			keyMaterial = new byte[m.m_newSCcipher.KeyLen];
+			Array.Copy(Key, 0, keyMaterial, 0, keyMaterial.Length);
+			m.m_newSCcipher.SetKey(keyMaterial);
+			Key = DeriveKey(ref exchangeHash, ref m_SessionID, 'A');
 			if (m.m_newCScipher.BlockSize > Key.Length)
 			{
 				// derived iv too short
@@ -3857,10 +3857,10 @@ namespace Garmeto.Protocols
 				throw (m_LastException);
 			}
 			
-			tk = new byte[m.m_newCScipher.BlockSize];
-			Array.Copy(Key, 0, tk, 0, tk.Length);
-			m.m_newCScipher.SetIV(tk);
-			Key = DeriveKey(ref temph, ref m_SessionID, 'B');
+			keyMaterial = new byte[m.m_newCScipher.BlockSize];
+			Array.Copy(Key, 0, keyMaterial, 0, keyMaterial.Length);
+			m.m_newCScipher.SetIV(keyMaterial);
+			Key = DeriveKey(ref exchangeHash, ref m_SessionID, 'B');
 			if (m.m_newSCcipher.BlockSize > Key.Length)
 			{
 				// derived iv too short
@@ -3872,10 +3872,10 @@ namespace Garmeto.Protocols
 				throw (m_LastException);
 			}
 
-			tk = new byte[m.m_newSCcipher.BlockSize];
-			Array.Copy(Key, 0, tk, 0, tk.Length);
-			m.m_newSCcipher.SetIV(tk);
-			Key = DeriveKey(ref temph, ref m_SessionID, 'E');
+			keyMaterial = new byte[m.m_newSCcipher.BlockSize];
+			Array.Copy(Key, 0, keyMaterial, 0, keyMaterial.Length);
+			m.m_newSCcipher.SetIV(keyMaterial);
+			Key = DeriveKey(ref exchangeHash, ref m_SessionID, 'E');
 			if (m.m_newCSmac.KeyLen > Key.Length)
 			{
 				// derived mac too short
@@ -3887,10 +3887,10 @@ namespace Garmeto.Protocols
 				throw (m_LastException);
 			}
 			
-			tk = new byte[m.m_newCSmac.KeyLen];
-			Array.Copy(Key, 0, tk, 0, tk.Length);
-			m.m_newCSmac.SetKey(tk);
-			Key = DeriveKey(ref temph, ref m_SessionID, 'F');
+			keyMaterial = new byte[m.m_newCSmac.KeyLen];
+			Array.Copy(Key, 0, keyMaterial, 0, keyMaterial.Length);
+			m.m_newCSmac.SetKey(keyMaterial);
+			Key = DeriveKey(ref exchangeHash, ref m_SessionID, 'F');
 			if (m.m_newSCmac.KeyLen > Key.Length)
 			{
 				// derived mac too short
@@ -3902,9 +3902,9 @@ namespace Garmeto.Protocols
 				throw (m_LastException);
 			}
 
-			tk = new byte[m.m_newSCmac.KeyLen];
-			Array.Copy(Key, 0, tk, 0, tk.Length);
-			m.m_newSCmac.SetKey(tk);
+			keyMaterial = new byte[m.m_newSCmac.KeyLen];
+			Array.Copy(Key, 0, keyMaterial, 0, keyMaterial.Length);
+			m.m_newSCmac.SetKey(keyMaterial);
 
 			// we are done   
 			m_SSHPacket.Start(SSH2_MSG_NEWKEYS);

@@ -73,8 +73,8 @@ namespace Garmeto.Protocols
             IncomingPacket.Consume((int) (blocksize - packetlen % blocksize));
             if (packetlen != IncomingPacket.Length) 
                 throw new Exception("Invalid packet length");
-            long libsum = BitTransform.Get32Bit(IncomingPacket.Copy((int) packetlen - 4, 4));
-            if (checksum != libsum) 
+            long receivedChecksum = BitTransform.Get32Bit(IncomingPacket.Copy((int) packetlen - 4, 4));
+            if (checksum != receivedChecksum) 
                 throw new Exception("Corrupted check bytes on input");
             IncomingPacket.ConsumeEnd(4);
             return true;
