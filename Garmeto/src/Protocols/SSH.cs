@@ -1825,10 +1825,7 @@ namespace Garmeto.Protocols
 
 		internal void _Disconnect(string Message, bool Force)
 		{
-			if (m_LastException != null)
-			{
-				m_LastException = null;
-			}
+			m_LastException = null;
             
 			try
 			{

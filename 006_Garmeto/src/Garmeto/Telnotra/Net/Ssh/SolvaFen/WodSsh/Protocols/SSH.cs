@@ -1916,11 +1916,7 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 
 		internal void _Disconnect(string Message, bool Force)
 		{
-			Exception pending = m_LastException;
-			if (m_LastException != null)
-			{
-				m_LastException = null;
-			}
+			m_LastException = null;
 			try
 			{
 				if (!Force && m_State == ExtendedStates.ChanOpened)
@@ -2007,10 +2003,6 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 			if (m_Done != null)
 			{
 				m_Done.Set();
-			}
-			if (pending != null)
-			{
-				throw pending;
 			}
 		}
 
