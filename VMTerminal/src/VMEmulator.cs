@@ -854,13 +854,13 @@ namespace VMTerminal
 		{
 			try{
 				Console.Disconnect();
-				// Console is set to null after disconnecting. Any later call that uses Console
-				// (Send, SetSize, WindowResize) will throw, and the catch here swallows a second
-				// disconnect.
+				// Console is set to null after disconnecting, and bConnected is cleared below so that
+				// keys and resizes no longer reach it; the catch here swallows a second disconnect.
 				Console = null;
 			}catch (Exception )
 			{
 			}
+			bConnected = false;
 
 			if( Disconnect != null ) {
 				DisconnectEventArgs e = new DisconnectEventArgs();

@@ -228,9 +228,9 @@ namespace VMTerminal { //Start VMTerminal class
 				}
 			}
 			ScrollTop = 0;
-			ScrollBottom = row;
+			ScrollBottom = row-1;
 			if ((Emul.bConnected)&&(bReisze == true))
-				this.Emul.WindowResize(ScreenRow,ScreenCol); 
+				this.Emul.WindowResize(row,ScreenCol); 
 			ExecRepaint();
 		}
 		
@@ -320,6 +320,8 @@ namespace VMTerminal { //Start VMTerminal class
 							Page[ROW]  = new char[SCREEN_COL];
 							Style[ROW] = new int[SCREEN_COL];
 						}// End if
+						else
+							CursorRow++;
 					} else {
 						CursorRow++;
 						if (TOP_ROW+ScreenRow+10 > MAX_ROW)
@@ -494,7 +496,7 @@ namespace VMTerminal { //Start VMTerminal class
 					AddRow(ROW);
 					break;
 			    case CMoveType.LEFT:
-					this.CursorCol -= e.Postition;
+					this.CursorCol = System.Math.Max(this.CursorCol - e.Postition, 0);
 					AddRow(ROW);
 					break;
 			    case CMoveType.RIGHT:
@@ -540,9 +542,18 @@ namespace VMTerminal { //Start VMTerminal class
 		private void ScrollRegionIndex(bool non_reverse) {
 			if (non_reverse) {
 				if (CursorRow == ScrollBottom) {
-					TOP_ROW++;
+					if (TOP_ROW+ScreenRow+10 > MAX_ROW)
+						LineUP(LIMIT_ROW);
+					if (ScrollTop == 0)
+						TOP_ROW++;
+					else {
+						System.Array.Copy(Page,SCROLL_TOP+1,Page,SCROLL_TOP,ScrollBottom-ScrollTop);
+						System.Array.Copy(Style,SCROLL_TOP+1,Style,SCROLL_TOP,ScrollBottom-ScrollTop);
+						AddRow(SCROLL_TOP);
+					}
 					Page[TOP_ROW+ScrollBottom] = new char[SCREEN_COL];
 					Style[TOP_ROW+ScrollBottom] = new int[SCREEN_COL];
+					AddRow(SCROLL_BOTTOM);
 				}
 			} else {
 				if (CursorRow == ScrollTop) {
@@ -572,9 +583,10 @@ namespace VMTerminal { //Start VMTerminal class
 		private void InsertLine(int cnt) {
 			char[][] tPage = Page;
 			int[][] tStyle = Style;
-			int len = this.SCROLL_BOTTOM-(this.ROW+cnt);
+			int len = this.SCROLL_BOTTOM+1-(this.ROW+cnt);
 			System.Array.Copy(tPage,this.ROW,Page,this.ROW+cnt,len);
 			System.Array.Copy(tStyle,this.ROW,Style,this.ROW+cnt,len);
+			AddRow(this.SCROLL_BOTTOM);
 			for(int i=this.ROW;i<this.ROW+cnt;i++) {
 				Page[i] = new char[SCREEN_COL];
 				Style[i] = new int[SCREEN_COL];
@@ -585,9 +597,11 @@ namespace VMTerminal { //Start VMTerminal class
 		private void DeleteLine(int cnt) {
 			char[][] tPage = Page;
 			int[][] tStyle = Style;
-			int len = this.SCROLL_BOTTOM-(this.ROW+cnt);
+			int len = this.SCROLL_BOTTOM+1-(this.ROW+cnt);
 			System.Array.Copy(tPage,this.ROW+cnt,Page,this.ROW,len);
 			System.Array.Copy(tStyle,this.ROW+cnt,Style,this.ROW,len);
+			AddRow(this.ROW);
+			AddRow(this.SCROLL_BOTTOM);
 			for(int i=0;i<(cnt);i++) {
 				int j = this.SCROLL_BOTTOM-i;
 				this.Page[j] = new char[SCREEN_COL];

@@ -639,14 +639,9 @@ namespace VMTerminal
 					this.MainFont = new Font(VMTerm.FONT_NAME, VMTerm.FONT_SIZE, FontStyle.Bold, System.Drawing.GraphicsUnit.Point);
 					break;
 				}
-				// The swap acts on the normal colours, before the colour digits below overwrite
-				// them; that means both digits replace the swapped colours whenever they are in the
-				// range 1 to 8.
+				// Reverse swaps the colours after the colour digits below have set them.
 				case '3' : 
 				{
-                    Color tmp  = bg.Color;
-					bg.Color = fg.Color;
-					fg.Color = tmp;
 					break;
 				}
 			}				
@@ -738,6 +733,12 @@ namespace VMTerminal
 					break;
 				}
 			}			
+			if(tStr[0] == '3')
+			{
+                Color tmp  = bg.Color;
+				bg.Color = fg.Color;
+				fg.Color = tmp;
+			}
 		}
 
 		private void VMTerminal_Repaint(object sender, NewLineEventArgs Args)

@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Drawing;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -153,6 +154,28 @@ namespace Security.Tests
 					Assert.Equal(new string('\0', 9) + "X", Row(t, 4));
 					Assert.Equal(new string('a', 80), Row(t, 5));
 					Assert.Equal(3, ((int[][])Get(t, "Style"))[(int)Get(t, "TOP_ROW") + 6][1] / 100);	// reverse video
+					object[] colors = { 325, new SolidBrush(Color.Empty), new SolidBrush(Color.Empty) };
+					t.GetType().GetMethod("GetColor", Any).Invoke(t, colors);
+					Assert.Equal(Color.Red, ((SolidBrush)colors[1]).Color);	// reverse of red on blue
+
+					// IND at the last row scrolls; CUB stops at the first column.
+					int rows = (int)Get(t, "ScreenRow");
+					host.Send("\x1b[" + rows + ";1HX\u001bDY\rabc\x1b[9DZ");
+					Assert.True(Until(() => Row(t, rows - 1) == "Zbc"), Row(t, rows - 1));
+					Assert.Equal("X", Row(t, rows - 2));
+
+					// IL, DL, IND and LF with auto-wrap off move the rows of the scroll region (2-5) only.
+					Func<string> screen = () => string.Join("|", Enumerable.Range(0, 6).Select(r => Row(t, r)));
+					host.Send("\x1b[2J\x1b[HL1\r\nL2\r\nL3\r\nL4\r\nL5\r\nL6\x1b[2;5r\x1b[2;1H\x1b[1L");
+					Assert.True(Until(() => screen() == "L1||L2|L3|L4|L6"), screen());
+					host.Send("\x1b[3;1H\x1b[1M");
+					Assert.True(Until(() => screen() == "L1||L3|L4||L6"), screen());
+					host.Send("\x1b[5;1H\u001bD");
+					Assert.True(Until(() => screen() == "L1|L3|L4|||L6"), screen());
+					host.Send("\x1b[?7l\x1b[2;1HA\nB\x1b[?7h\x1b[r");
+					Assert.True(Until(() => screen() == "L1|A3|LB|||L6"), screen());
+					host.Send("\x1b[1;3r\x1b[3;1H" + string.Concat(Enumerable.Repeat("\u001bD", 2100)) + "Z\x1b[r");
+					Assert.True(Until(() => Row(t, 2) == "Z"), Row(t, 2));
 
 					t.SetKey((int)Keys.PageUp);
 					t.SetKey((int)Keys.Home);
