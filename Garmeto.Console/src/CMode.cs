@@ -44,22 +44,22 @@ namespace Garmeto.Console
 
         internal void ResetMode (UInt32 uMode)
         {
-            // A zero argument sets this fixed group of flags rather than clearing any. A nonzero
-            // argument clears only its own bits.
+            // A zero argument clears this fixed group of flags. A nonzero argument clears only its
+            // own bits.
             if (uMode == 0)
             {
-                m_uMode |= (uint) ModeCtrl.eBuffer;
-                m_uMode |= (uint) ModeCtrl.eCursor;
-                m_uMode |= (uint) ModeCtrl.eDisplayWindow;
-                m_uMode |= (uint) ModeCtrl.eMargins;
-                m_uMode |= (uint) ModeCtrl.eOrigin;
-                m_uMode |= (uint) ModeCtrl.eParameter;
-                m_uMode |= (uint) ModeCtrl.eReverse;
-                m_uMode |= (uint) ModeCtrl.eSetCharPitch;
-                m_uMode |= (uint) ModeCtrl.eSetLineAlign;
-                m_uMode |= (uint) ModeCtrl.eSetLineHeight;
-                m_uMode |= (uint) ModeCtrl.eSetTextAlign;
-                m_uMode |= (uint) ModeCtrl.eWraparound;
+                m_uMode &= ~(uint) ModeCtrl.eBuffer;
+                m_uMode &= ~(uint) ModeCtrl.eCursor;
+                m_uMode &= ~(uint) ModeCtrl.eDisplayWindow;
+                m_uMode &= ~(uint) ModeCtrl.eMargins;
+                m_uMode &= ~(uint) ModeCtrl.eOrigin;
+                m_uMode &= ~(uint) ModeCtrl.eParameter;
+                m_uMode &= ~(uint) ModeCtrl.eReverse;
+                m_uMode &= ~(uint) ModeCtrl.eSetCharPitch;
+                m_uMode &= ~(uint) ModeCtrl.eSetLineAlign;
+                m_uMode &= ~(uint) ModeCtrl.eSetLineHeight;
+                m_uMode &= ~(uint) ModeCtrl.eSetTextAlign;
+                m_uMode &= ~(uint) ModeCtrl.eWraparound;
                 return;
             }
             m_uMode &= ~uMode;
