@@ -398,10 +398,8 @@ namespace CMAddp
 	/// CMAddpSocket ads = new CMAddpSocket();
 	/// byte[] data = ads.MakeMessage( ADDP_CMD.ADDP_CONF_REQ , ADDP_INFOs );
 	/// ads.SendMessage( data );
-	/// while( ads.IsReceive )
-	/// {
-	///     Thread.Sleep( 100 );
-	/// }
+	/// Thread.Sleep( 2000 );		// replies are received until Close
+	/// ads.Close();
 	/// ArrayList List = ads.PayloadList;
 	/// </summary>
 	public class CMAddpSocket
@@ -552,6 +550,7 @@ namespace CMAddp
 			catch( System.Exception ex )
 			{
 				System.Console.WriteLine( ex.ToString() );
+				IsReceive = false;
 			}
 		}
 
@@ -907,12 +906,14 @@ namespace CMAddp
                 StateObject state = (StateObject)ar.AsyncState;
                 Socket client = state.workSocket;
 
-                int bytesRead = 1;
+                int bytesRead = client.EndReceive(ar);
 
                 if (bytesRead > 0) {
                     SocketData sd = new SocketData();
                     sd.ip = ((IPEndPoint)client.RemoteEndPoint).Address.ToString();
-                    sd.data = state.buffer;
+                    byte[] received = new byte[bytesRead];
+                    Array.Copy(state.buffer, received, bytesRead);
+                    sd.data = received;
                     client.BeginReceive(state.buffer, 0, StateObject.BufferSize, 0,
                         new AsyncCallback(ReceiveCallback), state);
                     Console.WriteLine( Encoding.Default.GetString( state.buffer ) );
@@ -973,16 +974,7 @@ namespace CMAddp
 		{
 			get
 			{
-				int length = 0;
-				// find end position
-				for( int i = 0; i < _data.Length; i++ )
-				{
-					if( _data[i] == 0x00 )
-					{
-						length = i;
-						break;
-					}
-				}
+				int length = _data.Length;
 
 				// cut data
 				byte[] ret = new byte[length];
