@@ -109,11 +109,11 @@ namespace Security.Tests
 		}
 
 		[Theory]
-		[InlineData("ssh-rsa", "aes128-cbc", "hmac-sha1")]
-		[InlineData("ssh-dss", "3des-cbc", "hmac-md5")]
-		public void Ssh2PasswordLoginRunsCommand(string hostKey, string cipher, string mac)
+		[InlineData("ssh-rsa", "aes128-cbc", "hmac-sha1", "diffie-hellman-group14-sha1")]
+		[InlineData("ssh-dss", "3des-cbc", "hmac-md5", "diffie-hellman-group1-sha1")]
+		public void Ssh2PasswordLoginRunsCommand(string hostKey, string cipher, string mac, string kex)
 		{
-			using (Sshd sshd = new Sshd(hostKey, cipher, mac))
+			using (Sshd sshd = new Sshd(hostKey, cipher, mac, "", kex))
 			using (Session s = new Session(SSH.SupportedProtocols.SSHAuto, sshd.Port, Sshd.User, Sshd.Password))
 			{
 				Assert.True(s.Connected.WaitOne(20000), "no ConnectedEvent");

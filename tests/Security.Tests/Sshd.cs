@@ -16,7 +16,7 @@ namespace Security.Tests
 		readonly string dir = Path.Combine(Path.GetTempPath(), "sshd_" + Guid.NewGuid().ToString("N"));
 		readonly Process proc;
 
-		public Sshd(string hostKey, string cipher, string mac, string extraConfig = "")
+		public Sshd(string hostKey, string cipher, string mac, string extraConfig = "", string kex = "diffie-hellman-group1-sha1")
 		{
 			Directory.CreateDirectory(dir);
 			Directory.CreateDirectory("/run/sshd");
@@ -24,7 +24,7 @@ namespace Security.Tests
 			Run("/usr/bin/ssh-keygen", "-q -N \"\" -t " + (hostKey == "ssh-rsa" ? "rsa -b 2048" : "dsa") + " -f " + key);
 			string conf = Path.Combine(dir, "sshd_config");
 			File.WriteAllText(conf, "Port " + Port + "\nListenAddress 127.0.0.1\nHostKey " + key +
-				"\nPidFile " + dir + "/sshd.pid\nKexAlgorithms diffie-hellman-group1-sha1\nHostKeyAlgorithms " + hostKey +
+				"\nPidFile " + dir + "/sshd.pid\nKexAlgorithms " + kex + "\nHostKeyAlgorithms " + hostKey +
 				"\nCiphers " + cipher + "\nMACs " + mac + "\nPasswordAuthentication yes\nKbdInteractiveAuthentication no" +
 				"\nUsePAM yes\nPermitRootLogin no\nAllowUsers " + User + "\n" + extraConfig);
 			proc = Process.Start(new ProcessStartInfo("/usr/sbin/sshd", "-D -e -E " + dir + "/sshd.log -f " + conf) { UseShellExecute = false });

@@ -3596,7 +3596,7 @@ namespace Garmeto.Protocols
             Random rngKex = new Random();
 			rngKex.NextBytes(b2);
 			b1.Append(ref b2);             // cookie
-			b1.PutString("diffie-hellman-group1-sha1");
+			b1.PutString("diffie-hellman-group14-sha1,diffie-hellman-group1-sha1");
 			b1.PutString("ssh-rsa,ssh-dss");
 			
 			switch (m_Encryption)
@@ -3705,7 +3705,7 @@ namespace Garmeto.Protocols
 			SendPacket(ref Reply);
             Reply = null;
 
-			m_DH = new DiffieHellman();
+			m_DH = new DiffieHellman(((SSH2Packet) m_SSHPacket).m_Group14);
 			m_e = m_DH.CreateE(448);
 			
 			m_SSHPacket.Start(SSH2_MSG_KEXDH_INIT);

@@ -16,6 +16,7 @@ namespace Garmeto.Protocols
 		internal SSH2Cipher m_newSCcipher=null;
 		internal SSH2Cipher m_newCScipher=null;
 		internal SSH2Kex m_KEX;
+		internal bool m_Group14;
 
 		private int m_InSeqnr=0;
 		private int m_OutSeqnr=0;
@@ -218,9 +219,10 @@ namespace Garmeto.Protocols
 			Buffer inbuffer=new Buffer(ref data);
 			inbuffer.Consume(16);
 			string remoteguess="," + inbuffer.GetString() + ",";
-			if (remoteguess.IndexOf(",diffie-hellman-group1-sha1,")==-1)
+			m_Group14 = remoteguess.IndexOf(",diffie-hellman-group14-sha1,")!=-1;
+			if (!m_Group14 && remoteguess.IndexOf(",diffie-hellman-group1-sha1,")==-1)
 			{
-				throw new Exception("Could not negotiate diffie-hellman-group1-sha1.");
+				throw new Exception("Could not negotiate diffie-hellman-group14-sha1 or diffie-hellman-group1-sha1.");
 			}
 			remoteguess="," + inbuffer.GetString() + ",";			
 			if (remoteguess.IndexOf(",ssh-rsa,")!=-1)

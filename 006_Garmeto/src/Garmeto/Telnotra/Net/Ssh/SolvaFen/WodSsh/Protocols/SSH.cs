@@ -3297,7 +3297,7 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 			}
 			kexdh.Append(ref cookie);
 
-			kexdh.PutString("diffie-hellman-group1-sha1");
+			kexdh.PutString("diffie-hellman-group14-sha1,diffie-hellman-group1-sha1");
 			kexdh.PutString("ssh-rsa,ssh-dss");
 			switch (m_Encryption)
 			{
@@ -3383,7 +3383,7 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 			SendPacket(ref send);
 			send = null;
 
-			m_DH = new Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Security.Cryptography.DiffieHellman();
+			m_DH = new Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Security.Cryptography.DiffieHellman(((SSH2Packet)m_SSHPacket).m_Group14);
 
 			/* set m_e = g ^ x mod p */
 			m_e = m_DH.CreateE((int)448);

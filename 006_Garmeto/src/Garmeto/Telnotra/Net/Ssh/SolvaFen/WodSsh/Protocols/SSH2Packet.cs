@@ -20,6 +20,7 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 		internal SSH2Cipher m_newCScipher;	// Client->server
     
 		internal SSH2Kex m_KEX;	   // SSH2 key exchange algorithm object
+		internal bool m_Group14;   // diffie-hellman-group14-sha1 chosen over group1
 		
 		// Packet sequence numbers.
 		int m_InSeqnr;
@@ -270,9 +271,10 @@ namespace Garmeto.Telnotra.Net.Ssh.SolvaFen.WodSsh.Protocols
 			string kexList = "," + sb.GetString() + ",";
 			string hostkeyList; // not used in the Key Exchange process.
 	    
-			// Only diffie-hellman-group1-sha1 is supported for key exchange.
-			if(kexList.IndexOf(",diffie-hellman-group1-sha1,") == -1)
-				throw new Exception("Could not negotiate diffie-hellman-group1-sha1.");
+			// diffie-hellman-group14-sha1 is preferred; diffie-hellman-group1-sha1 is the fallback.
+			m_Group14 = kexList.IndexOf(",diffie-hellman-group14-sha1,") != -1;
+			if(!m_Group14 && kexList.IndexOf(",diffie-hellman-group1-sha1,") == -1)
+				throw new Exception("Could not negotiate diffie-hellman-group14-sha1 or diffie-hellman-group1-sha1.");
 
 
 			hostkeyList = "," + sb.GetString() + ",";
