@@ -541,20 +541,8 @@ namespace VMTerminal { //Start VMTerminal class
 
 		private void ScrollRegionIndex(bool non_reverse) {
 			if (non_reverse) {
-				if (CursorRow == ScrollBottom) {
-					if (TOP_ROW+ScreenRow+10 > MAX_ROW)
-						LineUP(LIMIT_ROW);
-					if (ScrollTop == 0)
-						TOP_ROW++;
-					else {
-						System.Array.Copy(Page,SCROLL_TOP+1,Page,SCROLL_TOP,ScrollBottom-ScrollTop);
-						System.Array.Copy(Style,SCROLL_TOP+1,Style,SCROLL_TOP,ScrollBottom-ScrollTop);
-						AddRow(SCROLL_TOP);
-					}
-					Page[TOP_ROW+ScrollBottom] = new char[SCREEN_COL];
-					Style[TOP_ROW+ScrollBottom] = new int[SCREEN_COL];
-					AddRow(SCROLL_BOTTOM);
-				}
+				if (CursorRow == ScrollBottom)
+					LineFeed();	// at the region bottom IND scrolls as LF does
 			} else {
 				if (CursorRow == ScrollTop) {
 					char[][] tPage = Page;
